@@ -1,0 +1,116 @@
+using System;
+using System.Collections;
+using System.Web;
+using System.Web.UI.WebControls;
+using Microsoft.SharePoint;
+using DortaLix.Utils;
+using System.Web.UI;
+using Microsoft.SharePoint.WebControls;
+using Microsoft.Office.DocumentManagement.DocumentSets;
+using DortaLix.WebPart;
+using DortaLix.Model;
+using DortaLix.Common;
+using System.Linq;
+using System.Collections.Generic;
+                      
+
+namespace DortaLix.CONTROLTEMPLATES.DortaLix
+{
+    public class FormHandler : BaseFormHandler
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+        }
+
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+
+
+            List<Microsoft.SharePoint.WebControls.SaveButton> buttons = new List<Microsoft.SharePoint.WebControls.SaveButton>();
+            GetControlList(Page.Controls, buttons);
+            Microsoft.SharePoint.WebControls.SaveButton btnSaveItem = buttons.FirstOrDefault();
+            if (btnSaveItem != null)
+            {
+                var parent = btnSaveItem.Parent;
+
+                int index = parent.Controls.IndexOf(btnSaveItem);
+               
+                parent.Controls.Remove(btnSaveItem);
+
+                var btnSaveItemPrirador = new Button() { ID = "PriradorBtnSave", Text = "Save" };
+
+                btnSaveItemPrirador.UseSubmitBehavior = false;
+
+                parent.Controls.AddAt(index, btnSaveItemPrirador);
+            }
+
+            if (GetPostBackControlId(this.Page) == "PriradorBtnSave")
+            {
+                SaveForm();
+            }
+        }
+
+        private void SaveForm()
+        {
+            Page.Validate();
+            if (Page.IsValid)
+            {
+
+                string RedirectUrl = GetRedirectUrl();
+
+                var context = SPContext.Current;
+                if (context.FormContext.FormMode == SPControlMode.New)
+                {
+                    var currentItem = SPContext.Current.ListItem;
+                    SPFolder list = context.List.RootFolder;
+
+                    var titleField = "FileLeafRef";
+
+                    Hashtable hashTable = new Hashtable();
+                    foreach (SPField field in context.Fields)
+                    {
+
+                        if (field.InternalName != titleField)
+                        {
+                            if (!field.ReadOnlyField && !field.Hidden)
+                            {
+                                Object obj = currentItem[field.Id];
+                                hashTable.Add(field.InternalName, obj);
+                            }
+                        }
+                    }
+
+
+                    string DocSetName = GetFieldValue(titleField);
+                    var newDocSet = DocumentSet.Create(list, DocSetName, currentItem.ContentTypeId, hashTable, true);
+
+                    string defRedirectUrl = string.Format("{0}/{1}/Forms/{2}/docsethomepage.aspx?ID={3}&RootFolder={4}/{5}", context.List.ParentWeb.Url, context.List.RootFolder.Url, newDocSet.ContentType.Parent != null ? newDocSet.ContentType.Parent.Name : newDocSet.ContentType.Name, newDocSet.Item.ID, context.List.RootFolder.Url, DocSetName);
+                    if (string.IsNullOrEmpty(RedirectUrl))
+                    {
+                        RedirectUrl = defRedirectUrl;
+                    }
+                }
+
+                if (IsDlg)
+                {
+                    if (string.IsNullOrEmpty(RedirectUrl))
+                    {
+                        Response.Write("<script type=\"text/javascript\">window.frameElement.commitPopup()</script>");
+                    }
+                    else
+                    {
+                        Response.Write(String.Format("<script type=\"text/javascript\">window.location.href=\"{0}\";window.frameElement.commonModalDialogClose();</script>", HttpUtility.JavaScriptStringEncode(RedirectUrl)));
+                    }
+                    Response.Flush();
+                }
+                else
+                {
+                    Response.Redirect(RedirectUrl);
+                } 
+            }
+        }
+
+    }
+}

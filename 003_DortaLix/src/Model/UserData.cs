@@ -1,0 +1,26 @@
+namespace DortaLix.Model
+{
+    /// <summary>
+    /// The parameterless constructor allows creation without arguments. The other sets all four
+    /// values.
+    /// </summary>
+    public class UserData
+    {
+        public string Title { get; set; }
+        public string Email { get; set; }
+        public string LogingName { get; set; }
+        public int UserId { get; set; }
+
+        public UserData()
+        {
+        }
+
+        public UserData(string title, string email, string loginName, int userId)
+        {
+            this.Title = title;
+            this.Email = email;
+            this.LogingName = loginName;
+            this.UserId = userId;
+        }
+    }
+}
