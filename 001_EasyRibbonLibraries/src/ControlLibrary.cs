@@ -982,7 +982,57 @@ namespace EasyRibbon.Libraries
                     // Defaults to English (1033), like the other single-argument overloads.
                     return Settings_ListPermissions(javascript, 1033);
                 }
+
+                /// <summary>
+                /// List Permissions
+                /// </summary>
+                /// <param name="javascript"></param>
+                /// <param name="lcid"></param>
+                /// <returns></returns>
+                public static Definitions.Controls.ButtonDefinition Settings_ListPermissions(string javascript, int lcid)
+                {
+                    string buttonId = GetRandom().Next(100, 999).ToString();
+                    Definitions.Controls.ButtonDefinition def = new Definitions.Controls.ButtonDefinition
+                    {
+                        Id = "Button" + buttonId,
+                        Title = SPUtility.GetLocalizedString("$Resources:core,cui_ButListPermissions;", "core", (uint)lcid),
+                        Image = new Definitions.ImageDefinition
+                        {
+                            Url16 = @"/_layouts/15/$Resources:core,Language;/images/formatmap16x16.png",
+                            Url32 = @"/_layouts/15/$Resources:core,Language;/images/formatmap32x32.png",
+                            X = 13,
+                            Y = 0
+                        },
+                        ToolTip = new Definitions.ToolTipDefinition
+                        {
+                            Title = SPUtility.GetLocalizedString("$Resources:core,cui_ButListPermissions;", "core", (uint)lcid),
+                            Description = SPUtility.GetLocalizedString("$Resources:core,cui_STT_ButListPermissions;", "core", (uint)lcid)
+                        },
+                        CommandJavaScript = javascript
+                    };
+
+                    if (def.Image.Url16.ToLowerInvariant().Contains("$resources"))
+                    {
+                        def.Image.Url16 = SPUtility.GetLocalizedString(def.Image.Url16, "core", (uint)lcid);
+                    }
+                    if (def.Image.Url32.ToLowerInvariant().Contains("$resources"))
+                    {
+                        def.Image.Url32 = SPUtility.GetLocalizedString(def.Image.Url32, "core", (uint)lcid);
+                    }
+
+                    return def;
+                }
             }
+        }
+
+        private static readonly Random Random = new Random();
+
+        /// <summary>
+        /// The generator of the standard buttons' ids, shared by all of them.
+        /// </summary>
+        public static Random GetRandom()
+        {
+            return Random;
         }
     }
 }

@@ -60,6 +60,35 @@ namespace EasyRibbon.Libraries
                 {
                     return Commit_Cancel(javascript, 1033);
                 }
+
+                /// <summary>
+                /// Builds the edit form's cancel button, with the list form cancel keys.
+                /// </summary>
+                public static ButtonDefinition Commit_Cancel(String javascript, int lcid)
+                {
+                    var random = GetRandom().Next(100, 999).ToString();
+                    var btn = new ButtonDefinition()
+                    {
+                        Id = "Button" + random,
+                        Title = SPUtility.GetLocalizedString("$Resources:core,cui_ButListFormCancel;", "core", (uint)lcid),
+                        Image = new ImageDefinition
+                        {
+                            Url16 = "/_layouts/15/$Resources:core,Language;/images/formatmap16x16.png",
+                            Url32 = "/_layouts/15/$Resources:core,Language;/images/formatmap32x32.png",
+                            X = 16,
+                            Y = 0,
+                        },
+                        ToolTip = new ToolTipDefinition
+                        {
+                            Title = SPUtility.GetLocalizedString("$Resources:core,cui_ButListFormCancel;", "core", (uint)lcid),
+                            Description = SPUtility.GetLocalizedString("$Resources:core,cui_STT_ButListFormCancel;", "core", (uint)lcid),
+                        },
+                        CommandJavaScript = javascript,
+                    };
+                    if (btn.Image.Url16.ToLowerInvariant().Contains("$resources")) { btn.Image.Url16 = SPUtility.GetLocalizedString(btn.Image.Url16, "core", (uint)lcid); }
+                    if (btn.Image.Url32.ToLowerInvariant().Contains("$resources")) { btn.Image.Url32 = SPUtility.GetLocalizedString(btn.Image.Url32, "core", (uint)lcid); }
+                    return btn;
+                }
             }
         }
     }

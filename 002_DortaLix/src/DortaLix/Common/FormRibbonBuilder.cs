@@ -48,6 +48,21 @@ namespace DortaLix.Common
                 ID += "_Default";
         }
 
+        /// <summary>
+        /// The builder's tab: the list's forms and the current form's layouts.
+        /// </summary>
+        public TabDefinition GetDefinition()
+        {
+            var tab = new TabDefinition { Id = "DortaLix", Title = "Form Builder" };
+            var forms = new GroupDefinition { Id = "Forms", Title = "Forms" };
+            forms.Controls.AddRange(AdduFormTypes());
+            var layouts = new GroupDefinition { Id = "Layouts", Title = "Layouts" };
+            layouts.Controls.AddRange(AdduFormColors());
+            tab.Groups.Add(forms);
+            tab.Groups.Add(layouts);
+            return tab;
+        }
+
         private String pagerdr(string id)
         {
             return "window.RibbonModel.attributes.active = '" + id + "'; window.RibbonModel.trigger('change'); return false; ";

@@ -1,5 +1,4 @@
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.JSGrid;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
 using Newtonsoft.Json;

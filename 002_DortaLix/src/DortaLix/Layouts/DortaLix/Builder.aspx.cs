@@ -5,7 +5,6 @@ using System.Web.Script.Services;
 using System.Web.Services;
 using EasyRibbon;
 using EasyRibbon.Definitions;
-using EasyRibbon.Enums;
 using Microsoft.SharePoint;
 using DortaLix.Common;
 
