@@ -30,8 +30,8 @@
         requests.Fields.Add("Amount", SPFieldType.Number, false);
         requests.Fields.Add("Status", SPFieldType.Choice, false);
         requests.Fields.GetFieldByInternalName("Status").DefaultValue = "New";
-        SPContentType item = AddContentType(requests, "0x0100B0D3A53BB06A4F3E9B8D1E7F25D0C1A1", "Item", null, "Title");
-        AddContentType(requests, "0x0100B0D3A53BB06A4F3E9B8D1E7F25D0C1A100C7E2B6A8F1D44B8E9A3F1C2D5E6B7A80", "Request", item, "Title", "Description", "History", "Amount", "Status");
+        AddContentType(requests, "0x0100B0D3A53BB06A4F3E9B8D1E7F25D0C1A1", "Item", null, "Title");
+        AddContentType(requests, "0x0100C7E2B6A8F1D44B8E9A3F1C2D5E6B7A8000B0D3A53BB06A4F3E9B8D1E7F25D0C1A2", "Request", null, "Title", "Description", "History", "Amount", "Status");
         AddItem(requests, 0, "Title", "First item");
         AddItem(requests, 1, "Title", "Laptop", "Description", "A laptop for the new colleague.", "History", "Asked for by Alice.", "Amount", "1200", "Status", "New");
 

@@ -103,7 +103,6 @@ namespace Microsoft.SharePoint.WebPartPages
                 at = tag.Index + tag.Length;
             }
             Controls.Add(new LiteralControl(xsl.Substring(at)));
-            base.DataBind();
         }
 
         private Control CreateServerControl(string name, string attributes, string content)
@@ -125,6 +124,8 @@ namespace Microsoft.SharePoint.WebPartPages
                     return new SaveButton { ID = get("id"), ControlMode = mode, ListId = ItemContext.ListId, ItemId = ItemContext.ItemId, ItemContext = ItemContext, RenderContext = ItemContext, Text = get("Text") };
                 case "scriptblock":
                     return new ScriptBlock { Text = content };
+                case "appendonlyhistory":
+                    return new LiteralControl("<div class=\"ms-appendonly\">" + HttpUtility.HtmlEncode(Convert.ToString(ItemContext.ListItem[get("FieldName")])) + "</div>");
                 default:
                     return new LiteralControl(content ?? string.Empty);
             }
@@ -252,10 +253,15 @@ namespace Microsoft.SharePoint.WebPartPages
 
     /// <summary>
     /// Shows the page's stored web parts of this zone. Each part builds its controls in order when
-    /// the zone starts; the parts' contents are rendered without Mono's web part chrome.
+    /// the zone starts; the parts' contents are rendered without Mono's web part chrome, whose
+    /// Direction throws.
     /// </summary>
     public class WebPartZone : Control
     {
+        // Mono's Part keeps the children added through its Controls apart from the control tree, so
+        // they would miss the page's events, FindControl and rendering; the zone joins the two.
+        private static readonly FieldInfo PartControls = typeof(Part).GetField("controls", BindingFlags.NonPublic | BindingFlags.Instance);
+
         protected override void OnInit(EventArgs e)
         {
             base.OnInit(e);
@@ -269,6 +275,7 @@ namespace Microsoft.SharePoint.WebPartPages
                     dataForm.ZoneID = ID;
                     dataForm.WebPartManager = connections;
                 }
+                PartControls.SetValue(part, ((Control)part).Controls);
                 Controls.Add(part);
                 part.FindControl("_");
             }
@@ -280,19 +287,11 @@ namespace Microsoft.SharePoint.WebPartPages
             foreach (var part in Controls.OfType<System.Web.UI.WebControls.WebParts.WebPart>())
             {
                 writer.Write("<div class=\"ms-webpartzone-cell\" id=\"{0}\" title=\"{1}\">", part.ClientID, HttpUtility.HtmlAttributeEncode(part.Title));
-                part.RenderChildrenOnly(writer);
+                foreach (Control child in part.Controls)
+                    child.RenderControl(writer);
                 writer.Write("</div>");
             }
             writer.Write("</div>");
-        }
-    }
-
-    internal static class ControlExtensions
-    {
-        public static void RenderChildrenOnly(this Control control, HtmlTextWriter writer)
-        {
-            foreach (Control child in control.Controls)
-                child.RenderControl(writer);
         }
     }
 }
