@@ -12,7 +12,7 @@ site="$run/site"
 export MONO_IOMAP=all
 
 "$top/host/stop.sh" >/dev/null 2>&1 || true
-dotnet build "$top/DortaLix.slnx" -nologo -v q >/dev/null
+dotnet build "$top/DortaLix.slnx" -nologo -v q -clp:ErrorsOnly
 
 rm -rf "$site"
 mkdir -p "$site/bin" "$site/App_Data/FEATURES" "$site/_layouts/15/images" "$run/nginx"
