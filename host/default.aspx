@@ -15,6 +15,7 @@
       <% foreach (SPListItem item in list.Items) { if (item.ContentTypeId != ct.Id) continue; %>
       <a href="<%= string.IsNullOrEmpty(ct.EditFormUrl) ? list.DefaultEditFormUrl : ct.EditFormUrl %>?ID=<%= item.ID %>">Edit <%= HttpUtility.HtmlEncode(item.Name) %></a>
       <a href="<%= string.IsNullOrEmpty(ct.DisplayFormUrl) ? list.DefaultDisplayFormUrl : ct.DisplayFormUrl %>?ID=<%= item.ID %>">Display <%= HttpUtility.HtmlEncode(item.Name) %></a>
+      <% if (item.File != null && item.File.CheckOutType != SPCheckOutType.None) { %>(checked out)<% } %>
       <% } %>
     </li>
     <% } %>

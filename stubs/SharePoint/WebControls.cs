@@ -142,15 +142,18 @@ namespace Microsoft.SharePoint.WebControls
 
     /// <summary>
     /// A field of the item: a text box holding the posted value or the item's, or the value as text
-    /// in display mode. Editable fields register in the form context, for SaveButton.
+    /// in display mode. An editable field joins the form context, for SaveButton, and the page's
+    /// validators: validating writes its value to the item and fails for an empty required field.
     /// </summary>
-    public class FormField : Control, INamingContainer
+    public class FormField : Control, INamingContainer, IValidator
     {
         private TextBox _textBox;
 
         public string FieldName { get; set; }
         public SPControlMode ControlMode { get; set; }
         public int DisplaySize { get; set; }
+        public bool IsValid { get; set; } = true;
+        public string ErrorMessage { get; set; }
 
         public object Value
         {
@@ -161,6 +164,23 @@ namespace Microsoft.SharePoint.WebControls
         {
             SPListItem item = SPContext.Current.ListItem;
             return item == null ? null : item[FieldName];
+        }
+
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            if (ControlMode == SPControlMode.Display)
+                return;
+            SPContext.Current.FormContext.FieldControlCollection.Add(this);
+            Page.Validators.Add(this);
+        }
+
+        public void Validate()
+        {
+            string value = Convert.ToString(Value);
+            IsValid = !(string.IsNullOrEmpty(value) && SPContext.Current.List.Fields.GetFieldByInternalName(FieldName).Required);
+            ErrorMessage = IsValid ? null : "You must specify a value for this required field.";
+            SPContext.Current.ListItem[FieldName] = value;
         }
 
         protected override void CreateChildControls()
@@ -176,7 +196,13 @@ namespace Microsoft.SharePoint.WebControls
             Controls.Add(_textBox);
             string posted = Page == null ? null : Page.Request.Form[_textBox.UniqueID];
             _textBox.Text = posted ?? Convert.ToString(ItemValue());
-            SPContext.Current.FormContext.FieldControlCollection.Add(this);
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            if (!IsValid)
+                writer.Write("<span class=\"ms-formvalidation\">{0}</span>", ErrorMessage);
         }
     }
 

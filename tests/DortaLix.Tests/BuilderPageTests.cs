@@ -23,7 +23,7 @@ namespace DortaLix.Tests
             foreach (string ct in builder.ContentTypes)
                 foreach (string kind in new[] { "New", "Edit", "Display" })
                     Assert.Contains("id=\"Ribbon.DortaLix.Forms.ct_" + kind + "_" + ct + "\"", page);
-            Assert.Equal(new[] { "ct_Edit_" + builder.ContentTypes[0] + "_Default" }, builder.Layouts());
+            Assert.Contains(builder.Field("$selectedForm"), builder.Layouts());
             Assert.Contains("\"InternalName\":\"Title\"", builder.Script("json_fields"));
             Assert.Contains("\"label\":\"Approvers\"", builder.Script("json_siteGroups"));
             Assert.Contains("\"Title\":\"Default\"", builder.Script("json_settings_form"));

@@ -122,10 +122,10 @@ namespace DortaLix.Tests
             return Action("ctypes_formPostbackId", formId);
         }
 
-        /// <summary>Saves the layout: settings changed by the caller, the designer's JSON and render markup.</summary>
+        /// <summary>Saves the Default layout: new settings changed by the caller, the designer's JSON and render markup.</summary>
         public string Save(string render, object saveArg = null, Action<dynamic> settings = null)
         {
-            dynamic current = JsonConvert.DeserializeObject(Field("$settings"));
+            dynamic current = JsonConvert.DeserializeObject(new DortaLix.Model.FormSettings().GetJson());
             settings?.Invoke(current);
             return Action("savePostbackId", JsonConvert.SerializeObject(saveArg ?? new { }), new Dictionary<string, string>
             {
