@@ -81,8 +81,24 @@ namespace Microsoft.SharePoint.WebPartPages
 
         public string ZoneID { get; set; }
 
-        /// <summary>The connections of the page, set by the zone.</summary>
-        public WebPartManager WebPartManager { get; internal set; }
+        private WebPartManager _webPartManager;
+
+        /// <summary>The connections of the request's page.</summary>
+        public WebPartManager WebPartManager
+        {
+            get
+            {
+                if (_webPartManager == null)
+                {
+                    _webPartManager = new WebPartManager();
+                    var page = SPContext.Current.Web.GetFile(Context.Request.Path);
+                    if (page.Exists)
+                        foreach (var connection in new SPLimitedWebPartManager(page.ServerRelativeUrl).Connections)
+                            _webPartManager.Connections.Add(connection);
+                }
+                return _webPartManager;
+            }
+        }
 
         public SPContext ItemContext { get { return SPContext.Current; } }
 
@@ -138,6 +154,7 @@ namespace Microsoft.SharePoint.WebPartPages
         private readonly string _url;
         private readonly List<System.Web.UI.WebControls.WebParts.WebPart> _parts = new List<System.Web.UI.WebControls.WebParts.WebPart>();
         private readonly Dictionary<System.Web.UI.WebControls.WebParts.WebPart, string> _zones = new Dictionary<System.Web.UI.WebControls.WebParts.WebPart, string>();
+        private readonly List<WebPartConnection> _connections = new List<WebPartConnection>();
 
         internal SPLimitedWebPartManager(string serverRelativeUrl)
         {
@@ -154,7 +171,28 @@ namespace Microsoft.SharePoint.WebPartPages
                     _parts.Add(part);
                     _zones[part] = (string)element.Attribute("Zone");
                 }
+                foreach (XElement element in XDocument.Load(store).Root.Elements("Connection"))
+                    _connections.Add(Connection((string)element.Attribute("Provider"), (string)element.Attribute("Consumer"), ((string)element.Attribute("Fields")).Split(';')));
             }
+        }
+
+        public IList<WebPartConnection> Connections { get { return _connections.AsReadOnly(); } }
+
+        private static WebPartConnection Connection(string providerId, string consumerId, string[] providerFieldNames)
+        {
+            var connection = new WebPartConnection { ID = "c_" + providerId + "_" + consumerId, ProviderID = providerId, ConsumerID = consumerId };
+            connection.Transformers.Add(new SPRowToParametersTransformer { ProviderFieldNames = providerFieldNames });
+            return connection;
+        }
+
+        /// <summary>Connects two parts of the page, the provider's row handed on as the transformer's fields.</summary>
+        public WebPartConnection SPConnectWebParts(System.Web.UI.WebControls.WebParts.WebPart provider, ProviderConnectionPoint providerConnectionPoint,
+            System.Web.UI.WebControls.WebParts.WebPart consumer, ConsumerConnectionPoint consumerConnectionPoint, WebPartTransformer transformer)
+        {
+            var connection = Connection(provider.ID, consumer.ID, ((RowToParametersTransformer)transformer).ProviderFieldNames);
+            _connections.Add(connection);
+            Save();
+            return connection;
         }
 
         public IList<System.Web.UI.WebControls.WebParts.WebPart> WebParts { get { return _parts.AsReadOnly(); } }
@@ -231,6 +269,9 @@ namespace Microsoft.SharePoint.WebPartPages
                 }
                 root.Add(element);
             }
+            foreach (var connection in _connections.Where(c => _parts.Any(p => p.ID == c.ProviderID) && _parts.Any(p => p.ID == c.ConsumerID)))
+                root.Add(new XElement("Connection", new XAttribute("Provider", connection.ProviderID), new XAttribute("Consumer", connection.ConsumerID),
+                    new XAttribute("Fields", string.Join(";", ((RowToParametersTransformer)connection.Transformers[0]).ProviderFieldNames))));
             new XDocument(root).Save(StorePath(_url));
         }
 
@@ -266,15 +307,11 @@ namespace Microsoft.SharePoint.WebPartPages
         {
             base.OnInit(e);
             var manager = new SPLimitedWebPartManager(Context.Request.Path);
-            var connections = new System.Web.UI.WebControls.WebParts.WebPartManager();
             foreach (var part in manager.WebParts.Where(p => manager.ZoneOf(p) == ID).ToList())
             {
                 var dataForm = part as DataFormWebPart;
                 if (dataForm != null)
-                {
                     dataForm.ZoneID = ID;
-                    dataForm.WebPartManager = connections;
-                }
                 PartControls.SetValue(part, ((Control)part).Controls);
                 Controls.Add(part);
                 part.FindControl("_");

@@ -32,6 +32,17 @@ namespace DortaLix.Tests
         }
 
         [Fact]
+        public void TheRibbonButtonsRunTheirScripts()
+        {
+            var builder = new Builder("Requests");
+            string item = builder.ContentTypes[0];
+            var button = System.Text.RegularExpressions.Regex.Match(builder.Page, "<button[^>]*id=\"Ribbon.DortaLix.Forms.ct_New_" + item + "\"[^>]*>").Value;
+
+            Assert.Equal("window.fluentDropDownSelectedItem = '(Item) New Form';window.changeType('ctypes_formPostbackId','ct_New_" + item + "');", Host.Attr(button, "onclick"));
+            Assert.Equal("(Item) New Form", Host.Attr(button, "title"));
+        }
+
+        [Fact]
         public void MissingOrBadListIdLoadsNothing()
         {
             foreach (string query in new[] { "", "?SPListId=not-a-guid" })
@@ -86,10 +97,10 @@ namespace DortaLix.Tests
             builder.Select("ct_New_" + request);
             builder.Save(builder.Row("Title"));
             builder.Action("newLayoutPostbackId", "Managers", new Dictionary<string, string> { { "render", builder.Row("Amount") }, { "jsonForm", "{}" } });
+            builder.Action("newLayoutPostbackId", "Managers", new Dictionary<string, string> { { "render", builder.Row("Title") }, { "jsonForm", "{}" } });
 
             Assert.Equal("ct_New_" + request + "_Managers", builder.Field("$selectedForm"));
-            Assert.Contains("ct_New_" + request + "_Managers", builder.Layouts());
-            Assert.Contains("ct_New_" + request + "_Default", builder.Layouts());
+            Assert.Equal(new[] { "ct_New_" + request + "_Default", "ct_New_" + request + "_Managers" }, builder.Layouts());
 
             builder.Action("deleteLayoutPostbackId", "");
             Assert.Equal("ct_New_" + request + "_Default", builder.Field("$selectedForm"));

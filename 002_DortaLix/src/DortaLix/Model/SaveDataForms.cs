@@ -39,7 +39,7 @@ namespace DortaLix.Model {
                     HideRibbon = tmp.Settings.hide_ribbon,
                     LineSpacing = tmp.Settings.lineSpacing,
                 };
-                // Migrated entry keeps a null Title.
+                // The migrated entry keeps the constructor's Title "Default".
                 this.Settings = new List<FormSettings>() { oldForm };
             }
         }
