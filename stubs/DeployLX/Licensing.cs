@@ -605,10 +605,11 @@ namespace DeployLX.Licensing.v3
         public PropertyBag() : base("Properties") { }
     }
 
+    /// <summary>A button skin: text values written as the attributes of its element.</summary>
     [Serializable]
     internal sealed class Skin
     {
-        private readonly PropertyBag _values = new PropertyBag();
+        private readonly SkinValues _values = new SkinValues();
 
         public Skin() { }
 
@@ -632,30 +633,16 @@ namespace DeployLX.Licensing.v3
 
         public void Freeze() { _values.Freeze(); }
 
-        public bool HasValues(bool deep) { return _values.Dictionary.Count > 0; }
+        public bool HasValues(bool deep) { return _values.HasValues(); }
 
-        public bool WriteXml(XmlWriter writer, SerializationOptions export)
-        {
-            writer.WriteStartElement("Skin");
-            foreach (DictionaryEntry item in _values.Dictionary)
-                writer.WriteAttributeString((string)item.Key, (string)item.Value);
-            writer.WriteEndElement();
-            return true;
-        }
+        public bool WriteXml(XmlWriter writer, SerializationOptions export) { return _values.WriteXml(writer, export); }
 
-        public bool ReadXml(XmlReader reader)
+        public bool ReadXml(XmlReader reader) { return _values.ReadXml(reader); }
+
+        [Serializable]
+        private sealed class SkinValues : TextBag
         {
-            _values.Dictionary.Clear();
-            if (reader.Name != "Skin") return false;
-            if (reader.MoveToFirstAttribute())
-            {
-                do
-                {
-                    _values.Dictionary[reader.Name] = reader.Value;
-                } while (reader.MoveToNextAttribute());
-            }
-            reader.Read();
-            return true;
+            public SkinValues() : base("Skin") { }
         }
     }
 }
