@@ -49,8 +49,6 @@ namespace Microsoft.SharePoint
     {
         private readonly List<SPUser> _users = new List<SPUser>();
 
-        public int Count { get { return _users.Count; } }
-
         public SPUser this[string loginName] { get { return _users.First(u => u.LoginName == loginName); } }
 
         public void Add(string loginName, string email, string name, string notes)
@@ -195,7 +193,6 @@ namespace Microsoft.SharePoint
         }
 
         public SPWeb Web { get; private set; }
-        public SPSite Site { get { return Web.Site; } }
         public SPList List { get; private set; }
         public Guid ListId { get { return List == null ? Guid.Empty : List.ID; } }
         public int ItemId { get; private set; }

@@ -92,10 +92,8 @@ namespace Microsoft.SharePoint
 
         /// <summary>Site-relative, e.g. "Lists/Tasks".</summary>
         public string Url { get; private set; }
-        public string Name { get { return Url.Substring(Url.LastIndexOf('/') + 1); } }
         public string ServerRelativeUrl { get { return "/" + Url; } }
         public SPList ParentList { get { return _list; } }
-        public SPWeb ParentWeb { get { return _list.ParentWeb; } }
     }
 
     public struct SPContentTypeId
@@ -105,11 +103,6 @@ namespace Microsoft.SharePoint
         public SPContentTypeId(string id)
         {
             _id = id;
-        }
-
-        public bool IsChildOf(SPContentTypeId parent)
-        {
-            return _id.StartsWith(parent._id, StringComparison.OrdinalIgnoreCase);
         }
 
         public override string ToString() { return _id; }
@@ -208,8 +201,6 @@ namespace Microsoft.SharePoint
 
         internal SPFieldCollection(List<SPField> fields) { _fields = fields; }
 
-        public int Count { get { return _fields.Count; } }
-
         public SPField this[Guid id] { get { return _fields.First(f => f.Id == id); } }
 
         /// <summary>Adds a field; its internal name is the display name without spaces.</summary>
@@ -260,7 +251,6 @@ namespace Microsoft.SharePoint
         public SPContentTypeId ContentTypeId { get { return ContentType.Id; } }
         public SPFileSystemObjectType FileSystemObjectType { get; private set; }
         public string Name { get { return Convert.ToString(this["FileLeafRef"] ?? this["Title"]); } }
-        public string Title { get { return Convert.ToString(this["Title"]); } }
 
         /// <summary>A library item's file; null for list items and folders.</summary>
         public SPFile File
@@ -275,7 +265,6 @@ namespace Microsoft.SharePoint
 
         /// <summary>Stand-in setup: the user who has the file checked out, or null.</summary>
         public string CheckedOutTo { get; set; }
-        public string CheckInComment { get; internal set; }
 
         public object this[string internalName]
         {
@@ -323,10 +312,8 @@ namespace Microsoft.SharePoint
         }
 
         public string ServerRelativeUrl { get; private set; }
-        public string Url { get { return ServerRelativeUrl.TrimStart('/'); } }
         public string Name { get { return Path.GetFileName(ServerRelativeUrl); } }
         public bool Exists { get { return System.IO.File.Exists(PhysicalPath); } }
-        public SPListItem Item { get { return _item; } }
 
         public SPCheckOutType CheckOutType
         {
@@ -351,7 +338,6 @@ namespace Microsoft.SharePoint
             if (_item == null || _item.CheckedOutTo == null)
                 throw new SPException("The file " + ServerRelativeUrl + " is not checked out.");
             _item.CheckedOutTo = null;
-            _item.CheckInComment = checkInComment;
         }
 
         public WebPartPages.SPLimitedWebPartManager GetLimitedWebPartManager(System.Web.UI.WebControls.WebParts.PersonalizationScope scope)

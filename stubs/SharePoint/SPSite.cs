@@ -86,17 +86,13 @@ namespace Microsoft.SharePoint
             SiteGroups = new SPGroupCollection(this);
             SiteUsers.Add(owner);
             MasterUrl = "/_layouts/15/application.master";
-            Language = 1033;
             LocaleId = 1033;
         }
 
         public SPSite Site { get { return _site; } }
         public string Url { get { return _site.Url; } }
-        public string ServerRelativeUrl { get { return "/"; } }
         public string MasterUrl { get; set; }
         public bool AllowUnsafeUpdates { get; set; }
-        public uint Language { get; set; }
-
         /// <summary>Stand-in setup: the regional locale of the web.</summary>
         public uint LocaleId { get; set; }
 
@@ -175,20 +171,7 @@ namespace Microsoft.SharePoint
 
         internal SPListCollection(SPWeb web) { _web = web; }
 
-        public int Count { get { return _lists.Count; } }
-
         public SPList this[Guid id] { get { return GetList(id, true); } }
-
-        public SPList this[string title]
-        {
-            get
-            {
-                var list = _lists.FirstOrDefault(l => l.Title == title);
-                if (list == null)
-                    throw new ArgumentException("No list " + title);
-                return list;
-            }
-        }
 
         public SPList GetList(Guid id, bool fetchMetadata)
         {

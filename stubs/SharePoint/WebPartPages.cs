@@ -26,7 +26,6 @@ namespace System.Web.UI.WebControls.WebParts
     public class RowToParametersTransformer : WebPartTransformer
     {
         public string[] ProviderFieldNames { get; set; }
-        public string[] ConsumerFieldNames { get; set; }
     }
 
     public class WebPartConnection
@@ -36,7 +35,6 @@ namespace System.Web.UI.WebControls.WebParts
             Transformers = new List<WebPartTransformer>();
         }
 
-        public string ID { get; set; }
         public string ProviderID { get; set; }
         public string ConsumerID { get; set; }
         public IList<WebPartTransformer> Transformers { get; private set; }
@@ -180,7 +178,7 @@ namespace Microsoft.SharePoint.WebPartPages
 
         private static WebPartConnection Connection(string providerId, string consumerId, string[] providerFieldNames)
         {
-            var connection = new WebPartConnection { ID = "c_" + providerId + "_" + consumerId, ProviderID = providerId, ConsumerID = consumerId };
+            var connection = new WebPartConnection { ProviderID = providerId, ConsumerID = consumerId };
             connection.Transformers.Add(new SPRowToParametersTransformer { ProviderFieldNames = providerFieldNames });
             return connection;
         }
