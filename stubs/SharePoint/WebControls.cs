@@ -218,7 +218,7 @@ namespace Microsoft.SharePoint.WebControls
         public SPContext ItemContext { get; set; }
         public string Text { get; set; }
 
-        /// <summary>Where saving goes: the set URL, else the query's Source, else the list.</summary>
+        /// <summary>Where saving goes: the set URL, else the query's Source, else the site's home page (the stand-in has no list views).</summary>
         public string RedirectUrl
         {
             get
@@ -226,7 +226,7 @@ namespace Microsoft.SharePoint.WebControls
                 if (!string.IsNullOrEmpty(_redirectUrl))
                     return _redirectUrl;
                 string source = HttpContext.Current.Request.QueryString["Source"];
-                return !string.IsNullOrEmpty(source) ? source : SPContext.Current.List.RootFolder.ServerRelativeUrl;
+                return !string.IsNullOrEmpty(source) ? source : SPContext.Current.Web.Url + "/";
             }
             set { _redirectUrl = value; }
         }

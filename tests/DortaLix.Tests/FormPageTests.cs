@@ -109,7 +109,7 @@ namespace DortaLix.Tests
             builder.Save(builder.Row("Amount"));
             var host = SaveOnEditForm("Amount", "1500", "savebutton1$diidIOSaveItem");
 
-            Assert.Equal("/Lists/Requests", host.Response.Headers.Location.OriginalString);
+            Assert.Equal("/", host.Response.Headers.Location.OriginalString);
             Assert.Contains("value=\"1500\"", Open(Bob));
         }
 
@@ -178,7 +178,7 @@ namespace DortaLix.Tests
             string checkin = Regex.Match(host.Page, @"name=""([^""]+\$PriradorCheckin\$diidIOSaveItem)""").Groups[1].Value;
             host.PostBack(new Dictionary<string, string> { { Host.Fields(host.Page).Keys.First(k => k.EndsWith("$TitleField$TextField")), "Checked in report" }, { checkin, "Save & Check-In" } });
 
-            Assert.Equal("/Docs", host.Response.Headers.Location.OriginalString);
+            Assert.Equal("/", host.Response.Headers.Location.OriginalString);
             Assert.DoesNotContain("(checked out)", new Host().Get("/"));
             Assert.Contains("value=\"Checked in report\"", new Host().Get("/Docs/Forms/vf_" + document.Substring(0, 15) + "_Upload.aspx?ID=1"));
         }
