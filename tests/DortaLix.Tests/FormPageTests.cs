@@ -92,6 +92,21 @@ namespace DortaLix.Tests
             Assert.DoesNotContain("AmountField", create);
         }
 
+        [Fact]
+        public void AReadOnlyTabShowsItsFieldsAsTextAndAHiddenOneIsLeftOut()
+        {
+            var builder = EditFormOf("Request");
+            Func<string, bool, string> tab = (id, hide) => "<div hide=\"" + id + "\"" + Security(id, hide, Approvers) + "\"=\"\">";
+            builder.Save(tab("tab1", false) + builder.Row("Title") + "</div>" + tab("tab2", true) + builder.Row("Amount") + "</div>");
+
+            string bobs = Open(Bob);
+            Assert.Matches("Title</label></div><div>[^<]+</div>", bobs);
+            Assert.DoesNotContain("AmountField", bobs);
+            string alices = Open(Alice);
+            Assert.Contains("TitleField$TextField", alices);
+            Assert.Contains("AmountField$TextField", alices);
+        }
+
         private static Host SaveOnEditForm(string field, string value, string button, string query = "")
         {
             var host = new Host();
