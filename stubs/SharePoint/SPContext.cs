@@ -216,17 +216,11 @@ namespace Microsoft.SharePoint
                         _item = List.AddItem();
                         string ctId = HttpContext.Current == null ? null : HttpContext.Current.Request.QueryString["ContentTypeId"];
                         if (!string.IsNullOrEmpty(ctId) && List.ContentTypes[new SPContentTypeId(ctId)] != null)
-                            _item = new SPListItem(List, List.ContentTypes[new SPContentTypeId(ctId)],
-                                FormHelperKind(List.ContentTypes[new SPContentTypeId(ctId)]));
+                            _item["ContentTypeId"] = ctId;
                     }
                 }
                 return _item;
             }
-        }
-
-        private static SPFileSystemObjectType FormHelperKind(SPContentType contentType)
-        {
-            return contentType.Id.ToString().StartsWith("0x0120", StringComparison.OrdinalIgnoreCase) ? SPFileSystemObjectType.Folder : SPFileSystemObjectType.File;
         }
     }
 

@@ -58,14 +58,7 @@ namespace Microsoft.SharePoint
         /// <summary>A new item of the list's first content type, saved by Update.</summary>
         public SPListItem AddItem()
         {
-            return new SPListItem(this, ContentTypes[0], SPFileSystemObjectType.File);
-        }
-
-        internal SPListItem AddFolderItem(string name, SPContentTypeId contentTypeId)
-        {
-            var item = new SPListItem(this, ContentTypes[contentTypeId], SPFileSystemObjectType.Folder);
-            item["FileLeafRef"] = name;
-            return item;
+            return new SPListItem(this, ContentTypes[0]);
         }
 
         internal void Save(SPListItem item)
@@ -233,11 +226,10 @@ namespace Microsoft.SharePoint
     {
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
-        internal SPListItem(SPList list, SPContentType contentType, SPFileSystemObjectType kind)
+        internal SPListItem(SPList list, SPContentType contentType)
         {
             ParentList = list;
             ContentType = contentType;
-            FileSystemObjectType = kind;
             foreach (SPField field in list.Fields)
             {
                 if (field.DefaultValue != null)
@@ -249,7 +241,11 @@ namespace Microsoft.SharePoint
         public SPList ParentList { get; private set; }
         public SPContentType ContentType { get; private set; }
         public SPContentTypeId ContentTypeId { get { return ContentType.Id; } }
-        public SPFileSystemObjectType FileSystemObjectType { get; private set; }
+        /// <summary>Items of folder content types (0x0120…), such as document sets, are folders.</summary>
+        public SPFileSystemObjectType FileSystemObjectType
+        {
+            get { return ContentTypeId.ToString().StartsWith("0x0120", StringComparison.OrdinalIgnoreCase) ? SPFileSystemObjectType.Folder : SPFileSystemObjectType.File; }
+        }
         public string Name { get { return Convert.ToString(this["FileLeafRef"] ?? this["Title"]); } }
 
         /// <summary>A library item's file; null for list items and folders.</summary>

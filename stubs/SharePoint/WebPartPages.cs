@@ -354,7 +354,9 @@ namespace Microsoft.Office.DocumentManagement.DocumentSets
             SPList list = parentFolder.ParentList;
             if (list.Items.Any(i => i.FileSystemObjectType == SPFileSystemObjectType.Folder && i.Name == name))
                 throw new SPException("A document set named " + name + " already exists.");
-            SPListItem item = list.AddFolderItem(name, ctid);
+            SPListItem item = list.AddItem();
+            item["ContentTypeId"] = ctid;
+            item["FileLeafRef"] = name;
             foreach (DictionaryEntry property in properties)
                 item[(string)property.Key] = property.Value;
             item.Update();
