@@ -277,7 +277,7 @@ namespace Microsoft.SharePoint.Administration
         public EventSeverity EventSeverity { get; private set; }
     }
 
-    /// <summary>Writes trace lines to System.Diagnostics.Trace; the host's web.config sends them to its log file.</summary>
+    /// <summary>Writes trace lines to System.Diagnostics.Trace; the host's Global.asax sends them to its log file.</summary>
     public class SPDiagnosticsService
     {
         private static readonly SPDiagnosticsService _local = new SPDiagnosticsService();
