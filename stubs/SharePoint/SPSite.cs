@@ -61,6 +61,14 @@ namespace Microsoft.SharePoint
 
         public SPWeb OpenWeb() { return _rootWeb; }
 
+        /// <summary>The web with this id: the site collection has only its root web.</summary>
+        public SPWeb OpenWeb(Guid gWebId)
+        {
+            if (gWebId != _rootWeb.ID)
+                throw new FileNotFoundException("No web " + gWebId);
+            return _rootWeb;
+        }
+
         public void Dispose() { }
 
         internal string PhysicalPath(string serverRelativeUrl)
@@ -90,6 +98,7 @@ namespace Microsoft.SharePoint
         }
 
         public SPSite Site { get { return _site; } }
+        public Guid ID { get; } = Guid.NewGuid();
         public string Url { get { return _site.Url; } }
         public string MasterUrl { get; set; }
         public bool AllowUnsafeUpdates { get; set; }

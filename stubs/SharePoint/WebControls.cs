@@ -141,9 +141,10 @@ namespace Microsoft.SharePoint.WebControls
     }
 
     /// <summary>
-    /// A field of the item: a text box holding the posted value or the item's, or the value as text
-    /// in display mode. An editable field joins the form context, for SaveButton, and the page's
-    /// validators: validating writes its value to the item and fails for an empty required field.
+    /// A field of the item: a text box holding the item's value, which the page's post data then
+    /// replaces as ASP.NET loads it after Init, or the value as text in display mode. An editable
+    /// field joins the form context, for SaveButton, and the page's validators: validating writes
+    /// its value to the item and fails for an empty required field.
     /// </summary>
     public class FormField : Control, INamingContainer, IValidator
     {
@@ -194,8 +195,7 @@ namespace Microsoft.SharePoint.WebControls
             if (DisplaySize > 0)
                 _textBox.Columns = DisplaySize;
             Controls.Add(_textBox);
-            string posted = Page == null ? null : Page.Request.Form[_textBox.UniqueID];
-            _textBox.Text = posted ?? Convert.ToString(ItemValue());
+            _textBox.Text = Convert.ToString(ItemValue());
         }
 
         protected override void Render(HtmlTextWriter writer)

@@ -96,11 +96,13 @@ namespace DortaLix.Tests
             string request = builder.ContentTypes[1];
             builder.Select("ct_New_" + request);
             builder.Save(builder.Row("Title"));
-            builder.Action("newLayoutPostbackId", "Managers", new Dictionary<string, string> { { "render", builder.Row("Amount") }, { "jsonForm", "{}" } });
-            builder.Action("newLayoutPostbackId", "Managers", new Dictionary<string, string> { { "render", builder.Row("Title") }, { "jsonForm", "{}" } });
+            builder.Action("newLayoutPostbackId", "Managers' \"A\"", new Dictionary<string, string> { { "render", builder.Row("Amount") }, { "jsonForm", "{}" } });
+            builder.Action("newLayoutPostbackId", "Managers' \"A\"", new Dictionary<string, string> { { "render", builder.Row("Title") }, { "jsonForm", "{}" } });
 
-            Assert.Equal("ct_New_" + request + "_Managers", builder.Field("$selectedForm"));
-            Assert.Equal(new[] { "ct_New_" + request + "_Default", "ct_New_" + request + "_Managers" }, builder.Layouts());
+            Assert.Equal("ct_New_" + request + "_Managers' \"A\"", builder.Field("$selectedForm"));
+            Assert.Equal(new[] { "ct_New_" + request + "_Default", "ct_New_" + request + "_Managers' \"A\"" }, builder.Layouts());
+            var button = System.Text.RegularExpressions.Regex.Matches(builder.Page, "<button[^>]*>").Cast<System.Text.RegularExpressions.Match>().Single(b => Host.Attr(b.Value, "title") == "Managers' \"A\"").Value;
+            Assert.Equal("window.fluentDropDownSelectedItem = 'Managers\\u0027 \\\"A\\\"';window.changeType('ctypes_formPostbackId','ct_New_" + request + "_Managers\\u0027 \\\"A\\\"');", Host.Attr(button, "onclick"));
 
             builder.Action("deleteLayoutPostbackId", "");
             Assert.Equal("ct_New_" + request + "_Default", builder.Field("$selectedForm"));

@@ -223,5 +223,65 @@ namespace DortaLix.Tests
 
             Assert.Matches("FieldName=\"Title\"[^>]*></SharePoint:FormField></div><a style=\"display:none;\" target=\"_self\">.*GenFireConnection\\(concat\\('" + consumer.ID + "\\*',\\$fields\\)", part.Xsl);
         }
+
+        /// <summary>An empty form page of the library, without web parts.</summary>
+        private string FormPage(string name)
+        {
+            string path = Path.Combine(_list.ParentWeb.Site.RootDirectory, "Library", "Forms", name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "");
+            File.Delete(path + ".webparts");
+            return "/Library/Forms/" + name;
+        }
+
+        private SPLimitedWebPartManager Parts(string url)
+        {
+            return _list.ParentWeb.GetFile(url).GetLimitedWebPartManager(System.Web.UI.WebControls.WebParts.PersonalizationScope.Shared);
+        }
+
+        [Fact]
+        public void AFormWithoutFieldsOfTheListKeepsItsStoredXslAndPermissions()
+        {
+            string title = Id("Title");
+            var stored = Generate(TypeForm.Edit, "<div class=\"row\"><div><label for=\"" + title + "\">Title</label></div><div><field id=\"" + title + "\"></field></div></div>");
+            var layout = new FormSettings { RenderForm = "<field id=\"" + Guid.NewGuid() + "\"></field>" };
+            var part = new EnhancedDataFormWebPart
+            {
+                SchemeForm = StringCompressor.CompressString(new SaveDataForms { Settings = { layout } }.GetJson()),
+                Xsl = stored.XSL,
+                PermissionForm = "[{\"FieldId\":\"" + title + "\",\"ShowAll\":false,\"SecurityTypeHide\":true}]"
+            };
+
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost" + FormPage("EditForm.aspx"), ""), new HttpResponse(TextWriter.Null));
+            part.DataBind();
+
+            Assert.Contains("<SharePoint:SaveButton", part.Xsl);
+            Assert.DoesNotContain("TitleField", part.Xsl);
+        }
+
+        [Fact]
+        public void ASaveThatFailsLeavesTheFormPageAsItWas()
+        {
+            string broken = FormPage("vf_broken.aspx");
+            Parts(broken).AddWebPart(new EnhancedDataFormWebPart { Title = "DortaLix" }, "Main", 1);
+            var form = new FormInfo(_list, "ct_Edit_" + _list.ContentTypes[0].Id + "_Default");
+            FormHelper.SaveForm(form, _list, _list.Fields, broken, null, new FormSettings { RenderForm = "<field id=\"Title\"></field>" });
+            Assert.Single(Parts(broken).WebParts);
+
+            FormPage("EditForm.aspx");
+            string page = FormPage("vf_" + _list.ContentTypes[0].Id.ToString().Substring(0, 15) + "_EditForm.aspx");
+            Parts(page).AddWebPart(new EnhancedDataFormWebPart { Title = "DortaLix", SchemeForm = "unreadable" }, "Main", 1);
+            Assert.False(form.Save(new FormSettings { RenderForm = "" }));
+            Assert.Equal("unreadable", Parts(page).WebParts.OfType<EnhancedDataFormWebPart>().Single().SchemeForm);
+        }
+
+        [Fact]
+        public void DeletingALayoutOnAPageWithoutTheFormPartDeletesNothing()
+        {
+            var document = _list.ContentTypes[0];
+            document.EditFormUrl = FormPage("vf_plain.aspx");
+
+            Assert.False(new FormInfo(_list, "ct_Edit_" + document.Id + "_Default").DeleteLayout(new FormSettings()));
+        }
     }
 }

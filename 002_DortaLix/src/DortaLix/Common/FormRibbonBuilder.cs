@@ -116,7 +116,7 @@ namespace DortaLix.Common
             {
                 Id = id,
                 Title = title,
-                CommandJavaScript = @"window.fluentDropDownSelectedItem = '"+title+ "';window.changeType('" + "ctypes_formPostbackId" + "','" + id + "');",
+                CommandJavaScript = @"window.fluentDropDownSelectedItem = '"+System.Web.HttpUtility.JavaScriptStringEncode(title)+ "';window.changeType('" + "ctypes_formPostbackId" + "','" + id + "');",
                 Image = ImageLibrary.GetStandardImage(ImageStart, ImageNumber )
             };
             return button;
@@ -159,7 +159,7 @@ namespace DortaLix.Common
                     {
                         Id = beginid + "_" + set.Title,
                         Title = set.Title,
-                        CommandJavaScript = string.Format("window.fluentDropDownSelectedItem = '{2}';window.changeType('{0}','{1}');", "ctypes_formPostbackId", beginid + "_" + set.Title, set.Title),
+                        CommandJavaScript = string.Format("window.fluentDropDownSelectedItem = '{2}';window.changeType('{0}','{1}');", "ctypes_formPostbackId", System.Web.HttpUtility.JavaScriptStringEncode(beginid + "_" + set.Title), System.Web.HttpUtility.JavaScriptStringEncode(set.Title)),
                         Image = ImageLibrary.GetStandardImage(11, 7)
                     }
                         );

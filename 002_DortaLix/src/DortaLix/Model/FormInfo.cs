@@ -199,9 +199,9 @@ namespace DortaLix.Model
             {
                 case "Edit":
                     Type = TypeForm.Edit;
-                    // Edit keeps a field if it can be shown in the edit form or its ShowInEditForm
+                    // Edit keeps a field if it can be shown in the edit form and its ShowInEditForm
                     // is not false, so a null setting counts as shown.
-                    fieldsList = fieldsList.Where((f) => f.CanBeDisplayedInEditForm == true || f.ShowInEditForm != false);
+                    fieldsList = fieldsList.Where((f) => f.CanBeDisplayedInEditForm == true && f.ShowInEditForm != false);
                     Url = HasFormUrl(ContentType.EditFormUrl) ? ContentType.EditFormUrl : list.DefaultEditFormUrl;
                     UrlDefault = list.DefaultEditFormUrl;
                     break;
@@ -355,7 +355,8 @@ namespace DortaLix.Model
         public bool Save(FormSettings settings)
         {
             // Existing stored data is read before CopyTo overwrites the page with the default
-            // form, otherwise the other forms kept in it would be lost.
+            // form, otherwise the other forms kept in it would be lost; a read that fails ends the
+            // save before the page is touched.
             try
             {
                 SPFile f = List.ParentWeb.GetFile(UrlDefault);
@@ -363,7 +364,7 @@ namespace DortaLix.Model
                 string name = PrepareUrl();
                 Url =  GetFormUrl(name);
 
-                SaveDataForms form = LoadFormData(List.ParentWeb, Url);
+                SaveDataForms form = LoadFormData(List.ParentWeb, Url, true);
                 LogHelper.LogMessage(string.Format("Save form: FormType={0}, Url={1}", Type.ToString(), Url));
                 f.CopyTo(Url, true);
 
@@ -421,8 +422,9 @@ namespace DortaLix.Model
         /// </summary>
         /// <param name="web">Веб сайт</param>
         /// <param name="url">Относительный адрес страницы</param>
+        /// <param name="throwOnError">Rethrows a failed read instead of returning null</param>
         /// <returns></returns>
-        private SaveDataForms LoadFormData(SPWeb web, string url)
+        private SaveDataForms LoadFormData(SPWeb web, string url, bool throwOnError = false)
         {
             SaveDataForms sData = null;
             try
@@ -461,6 +463,8 @@ namespace DortaLix.Model
             catch (Exception ex)
             {
                 LogHelper.LogMessage(string.Format("Error load form from url {0}\r\n{1}", url, ex.ToString()));
+                if (throwOnError)
+                    throw;
             }
 
             return sData;
@@ -469,7 +473,7 @@ namespace DortaLix.Model
 
         /// <summary>
         /// Removes one form's settings by Title and writes the compressed scheme back; false when
-        /// the file or entry is missing.
+        /// the file, its form web part or the entry is missing.
         /// </summary>
         private bool DeleteFromLayout(SPFile file, FormSettings settings)
         {
@@ -480,7 +484,7 @@ namespace DortaLix.Model
                 using (SPLimitedWebPartManager manager = file.GetLimitedWebPartManager(PersonalizationScope.Shared))
                 {
                     EnhancedDataFormWebPart dataFormWP = (EnhancedDataFormWebPart)WebPartsHelper.GetWebPartByTitle(manager, "DortaLix");
-                    if (!string.IsNullOrEmpty(dataFormWP.SchemeForm))
+                    if (dataFormWP != null && !string.IsNullOrEmpty(dataFormWP.SchemeForm))
                     {
                         SaveDataForms sData = new SaveDataForms(StringCompressor.DecompressString(dataFormWP.SchemeForm));
                         FormSettings set = sData.Settings.FirstOrDefault(f => f.Title == settings.Title);

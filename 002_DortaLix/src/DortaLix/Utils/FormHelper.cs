@@ -16,9 +16,10 @@ namespace DortaLix.Utils
     public class FormHelper
     {
         /// <summary>
-        /// Rebuilds the form page: every web part on it is removed, then this form's settings
-        /// replace any entry with the same title and the handler parts are added again. Any
-        /// exception is logged and swallowed, so callers never see a failure.
+        /// Rebuilds the form page: this form's settings replace any entry with the same title, the
+        /// XSL is generated, then every web part on the page is removed and the parts are added
+        /// again. Any exception is logged and swallowed, so callers never see a failure; one
+        /// raised while generating leaves the page's web parts as they were.
         /// </summary>
         internal static void SaveForm(FormInfo form, SPList list, SPFieldCollection fields, string urlPageForm, SaveDataForms formOptions, FormSettings settings)
         {
@@ -32,10 +33,6 @@ namespace DortaLix.Utils
                 {
                     using (SPLimitedWebPartManager spm = webpart.GetLimitedWebPartManager(System.Web.UI.WebControls.WebParts.PersonalizationScope.Shared))
                     {
-                        // Runs before the new parts are added, so repeated saves never stack
-                        // duplicate web parts on the page.
-                        WebPartsHelper.RemoveAllWebPart(spm);
-
                         // With no stored options, the only entry is titled "Default", overwriting
                         // whatever title the caller passed in.
                         if (formOptions == null)
@@ -59,6 +56,10 @@ namespace DortaLix.Utils
                         var dataXsl = GenerateFormXsl(form.Type, fields, formOptions.Settings.First(setting => setting.Title == settings.Title));
 
                         LogHelper.LogMessage(string.Format("Generated xsl size: {0}", dataXsl.XSL.Length));
+
+                        // Runs before the new parts are added, so repeated saves never stack
+                        // duplicate web parts on the page.
+                        WebPartsHelper.RemoveAllWebPart(spm);
                         WebPartsHelper.AddWebPartToPage(spm, "Main", 1, list, dataXsl, jsonFormSetting, form);
 
                         web.Update();
@@ -485,7 +486,7 @@ namespace DortaLix.Utils
 
                 // Library forms live under the Forms folder, list forms directly under the root
                 // folder.
-                string folderUrlPart = string.Format("/{0}/", list.RootFolder.Url);
+                string folderUrlPart = string.Format("{0}/", list.RootFolder.ServerRelativeUrl);
                 if (list.BaseTemplate == SPListTemplateType.DocumentLibrary)
                 {
                     folderUrlPart += "Forms/";
@@ -557,7 +558,7 @@ namespace DortaLix.Utils
             {
                 using (SPSite site = new SPSite(web.Site.ID))
                 {
-                    using (SPWeb fixWeb = site.OpenWeb())
+                    using (SPWeb fixWeb = site.OpenWeb(web.ID))
                     {
                         action(fixWeb);
                     }

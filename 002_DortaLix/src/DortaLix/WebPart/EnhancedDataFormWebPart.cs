@@ -106,9 +106,6 @@ namespace DortaLix.WebPart
                     }
 
                     var generate = FormHelper.GenerateFormXsl(typeForm, ItemContext.Fields, settingForm);
-                    // The permissions are parsed before the fallback below, so a replacement
-                    // PermissionJSON is never used.
-                    var listPermission = JsonConvert.DeserializeObject<List<PermissionField>>(generate.PermissionJSON);
 
                     // If the generator returns no XSL, the part keeps its current Xsl and uses the
                     // permissions stored in PermissionForm instead.
@@ -123,6 +120,8 @@ namespace DortaLix.WebPart
                     {
                         LogHelper.LogMessage($"Received form size: {generate.XSL.Length}");
                     }
+                    // Parsed after the fallback above, so a replacement PermissionJSON is used.
+                    var listPermission = JsonConvert.DeserializeObject<List<PermissionField>>(generate.PermissionJSON);
 
                     var htmlDoc = new HtmlDocument()
                     {

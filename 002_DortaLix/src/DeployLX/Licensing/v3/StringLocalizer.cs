@@ -90,7 +90,7 @@ namespace DeployLX.Licensing.v3
             // The first frame's assembly name is kept as a second base name to try in every other
             // assembly, for resources named after the caller rather than after ResourceFile.
             Assembly a = GetFrameAssembly(frames, 0);
-            string firstAssemblyName =  GetAssemblyName(a);
+            string firstAssemblyName = a == null ? null : GetAssemblyName(a);
 
             string res = ResourceName;
             ArrayList processedAssemblies = new ArrayList();
@@ -295,9 +295,10 @@ namespace DeployLX.Licensing.v3
                 PropertyInfo PInfo = Member as PropertyInfo;
                 if(PInfo != null)
                 {
-                    // Only readable and writable string properties are translated. A value is
-                    // changed only when a translation was found, so an unknown key keeps its '#'.
-                    if(PInfo.PropertyType == typeof(string) && PInfo.CanWrite && PInfo.CanRead)
+                    // Only readable and writable string properties without index parameters are
+                    // translated. A value is changed only when a translation was found, so an
+                    // unknown key keeps its '#'.
+                    if(PInfo.PropertyType == typeof(string) && PInfo.CanWrite && PInfo.CanRead && PInfo.GetIndexParameters().Length == 0)
                     {
                         string sValue = PInfo.GetValue(TargetObject,oNoParm ) as string;
                         if(sValue != null && sValue.Length > 1 && sValue[0] == '#' )

@@ -61,10 +61,10 @@ namespace DeployLX.Licensing.v3
             foreach (DictionaryEntry ent in copy._properties.Dictionary)
                 _properties.Dictionary.Add(ent.Key, ent.Value);
 
-			// The copied skin is not hooked to ButtonSkin_Changed, so its later changes do not
-			// reach this theme's Changed event.
+			// The setter hooks the copied skin to ButtonSkin_Changed, so its later changes reach
+			// this theme's Changed event.
 			if (copy._buttonSkin != null)
-				_buttonSkin = new Skin(copy._buttonSkin);
+				ButtonSkin = new Skin(copy._buttonSkin);
 
             if (baseColor != Color.Empty)
                 this.SetBaseColor(baseColor, true);
@@ -362,15 +362,15 @@ namespace DeployLX.Licensing.v3
 		}
         internal override bool WriteXml(XmlWriter writer, SerializationOptions export)
         {
-            // HasValues may store the default base colour in this bag as a side effect.
             if (!HasValues()) return true;
 
-			// Only colours that differ from those derived from this bag's own base are written.
-			// Loading fills in the rest by reapplying the base.
+			// Only colours that differ from those derived from this bag's own base, or the default
+			// base when none is set, are written. Loading fills in the rest by reapplying the base.
+			Color baseColor = this["Base"] == Color.Empty ? SuperFormTheme.DefaultBaseColor : this["Base"];
 			ColorBag defaults = new ColorBag();
-			defaults.ApplyBaseColor(this["Base"], true);
+			defaults.ApplyBaseColor(baseColor, true);
             writer.WriteStartElement("Colors");
-			if( this["Base"] != SuperFormTheme.DefaultBaseColor ) writer.WriteAttributeString("base", ColorCodec.ToHtml(this["Base"]));
+			if( baseColor != SuperFormTheme.DefaultBaseColor ) writer.WriteAttributeString("base", ColorCodec.ToHtml(baseColor));
 			foreach (DictionaryEntry item in Dictionary)
 			{
 				Color value = (Color)item.Value;
@@ -385,12 +385,12 @@ namespace DeployLX.Licensing.v3
         }
 		internal override bool HasValues()
 		{
-			// An unset base is filled with the default before comparing, so this read-style check
-			// can write to the bag and raise Changed.
-			if (this["Base"] == Color.Empty) this["Base"] = SuperFormTheme.DefaultBaseColor;
-			if (this["Base"] != SuperFormTheme.DefaultBaseColor) return true;
+			// An unset base is compared as the default one; the bag itself is only read, so a
+			// frozen bag can be checked too.
+			Color baseColor = this["Base"] == Color.Empty ? SuperFormTheme.DefaultBaseColor : this["Base"];
+			if (baseColor != SuperFormTheme.DefaultBaseColor) return true;
 			ColorBag defaults = new ColorBag();
-			defaults.ApplyBaseColor(this["Base"], true);
+			defaults.ApplyBaseColor(baseColor, true);
 			foreach (DictionaryEntry item in Dictionary)
 			{
 				Color value = (Color)item.Value;

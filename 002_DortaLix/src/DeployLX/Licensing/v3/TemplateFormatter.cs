@@ -158,7 +158,7 @@ namespace DeployLX.Licensing.v3
             int id;
             if (value is null)
             {            				
-                value = 1;
+                value = 2;
                 id = 1;
             }
             else

@@ -18,9 +18,15 @@ namespace DortaLix.CONTROLTEMPLATES.DortaLix
 {
     public class FormHandler : BaseFormHandler
     {
+        /// <summary>
+        /// Saves at Load, once the page holds the posted field values, which Init comes before.
+        /// </summary>
         protected void Page_Load(object sender, EventArgs e)
         {
-
+            if (GetPostBackControlId(this.Page) == "PriradorBtnSave")
+            {
+                SaveForm();
+            }
         }
 
         protected override void OnInit(EventArgs e)
@@ -44,11 +50,6 @@ namespace DortaLix.CONTROLTEMPLATES.DortaLix
                 btnSaveItemPrirador.UseSubmitBehavior = false;
 
                 parent.Controls.AddAt(index, btnSaveItemPrirador);
-            }
-
-            if (GetPostBackControlId(this.Page) == "PriradorBtnSave")
-            {
-                SaveForm();
             }
         }
 

@@ -15,8 +15,22 @@ namespace DortaLix.CONTROLTEMPLATES.DortaLix
     public class SaveCheckin : BaseFormHandler
     {
 
+        /// <summary>
+        /// Saves at Load, once the page holds the posted field values, which Init comes before.
+        /// </summary>
         protected void Page_Load(object sender, EventArgs e)
         {
+            // The postback source is matched by the fixed ID "PriradorCheckin" given to the added
+            // button.
+            Control postBackCtl = GetPostBackControl(Page);
+	    if (postBackCtl != null && postBackCtl.UniqueID.Contains("PriradorCheckin"))
+            {
+                Console.WriteLine(postBackCtl);
+                          
+                  
+                SaveChecking();
+
+            }
         }
 
        
@@ -80,18 +94,6 @@ namespace DortaLix.CONTROLTEMPLATES.DortaLix
                 parent.Controls.AddAt(index, _SPButton);
 
             }
-            // The postback source is matched by the fixed ID "PriradorCheckin" given to the added
-            // button.
-            Control postBackCtl = GetPostBackControl(Page);
-	    if (postBackCtl != null && postBackCtl.UniqueID.Contains("PriradorCheckin"))
-            {
-                Console.WriteLine(postBackCtl);
-                          
-                  
-                SaveChecking();
-
-            }
-
         }
 
         private void SaveChecking()

@@ -17,16 +17,24 @@ namespace DortaLix.CONTROLTEMPLATES.DortaLix
 {
     public class SaveHandler : BaseFormHandler
     {
+        private string RedirectUrl;
+
+        /// <summary>
+        /// Saves at Load, once the page holds the posted field values, which Init comes before.
+        /// </summary>
         protected void Page_Load(object sender, EventArgs e)
         {
-
+            if (!string.IsNullOrEmpty(RedirectUrl) && GetPostBackControlId(this.Page) == "diidIOSaveItem")
+            {
+                SaveItemAndRedirect();
+            }
         }
 
         protected override void OnInit(EventArgs e)
         {
             base.OnInit(e);
 
-            string RedirectUrl = GetRedirectUrl();
+            RedirectUrl = GetRedirectUrl();
             if (!string.IsNullOrEmpty(RedirectUrl))
             {
 
@@ -56,11 +64,6 @@ namespace DortaLix.CONTROLTEMPLATES.DortaLix
                     parent.Controls.AddAt(index, btnSaveItemPrirador);
 
                     Console.WriteLine(btnSaveItem);
-                }
-
-                if (GetPostBackControlId(this.Page) == "diidIOSaveItem")
-                {
-                    SaveItemAndRedirect();
                 }
             }
 

@@ -187,7 +187,7 @@ namespace DortaLix.Layouts.DortaLix
                     // here and be handled by the catch, which disables the page.
                     FormInfo = model.Form;
 
-                    if (Form != null)
+                    if (FormInfo != null)
                     {
 
                         // Imported settings take precedence over stored ones only for this render.
