@@ -200,30 +200,6 @@ namespace DortaLix.Tests
             Assert.Equal("", _list.ContentTypes[0].NewFormUrl);
         }
     
-        [Fact]
-        public void AConnectedProviderFormGetsFilterLinksForItsFields()
-        {
-            const string url = "/Library/Forms/EditForm.aspx";
-            string root = _list.ParentWeb.Site.RootDirectory;
-            Directory.CreateDirectory(Path.Combine(root, "Library", "Forms"));
-            File.WriteAllText(Path.Combine(root, "Library", "Forms", "EditForm.aspx"), "");
-            File.Delete(Path.Combine(root, "Library", "Forms", "EditForm.aspx.webparts"));
-            string title = Id("Title");
-            var layout = new FormSettings { RenderForm = "<div class=\"row\"><div><label for=\"" + title + "\">Title</label></div><div><field id=\"" + title + "\"></field></div></div>" };
-            var manager = _list.ParentWeb.GetFile(url).GetLimitedWebPartManager(System.Web.UI.WebControls.WebParts.PersonalizationScope.Shared);
-            var provider = new EnhancedDataFormWebPart { SchemeForm = StringCompressor.CompressString(new SaveDataForms { Settings = { layout } }.GetJson()) };
-            var consumer = new RedirectWebPart();
-            manager.AddWebPart(provider, "Main", 1);
-            manager.AddWebPart(consumer, "Main", 1);
-            manager.SPConnectWebParts(provider, null, consumer, null, new SPRowToParametersTransformer { ProviderFieldNames = new[] { "@Title" } });
-
-            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost" + url, ""), new HttpResponse(TextWriter.Null));
-            var part = _list.ParentWeb.GetFile(url).GetLimitedWebPartManager(System.Web.UI.WebControls.WebParts.PersonalizationScope.Shared).WebParts.OfType<EnhancedDataFormWebPart>().Single();
-            part.DataBind();
-
-            Assert.Matches("FieldName=\"Title\"[^>]*></SharePoint:FormField></div><a style=\"display:none;\" target=\"_self\">.*GenFireConnection\\(concat\\('" + consumer.ID + "\\*',\\$fields\\)", part.Xsl);
-        }
-
         /// <summary>An empty form page of the library, without web parts.</summary>
         private string FormPage(string name)
         {
@@ -239,11 +215,37 @@ namespace DortaLix.Tests
             return _list.ParentWeb.GetFile(url).GetLimitedWebPartManager(System.Web.UI.WebControls.WebParts.PersonalizationScope.Shared);
         }
 
+        /// <summary>A designer row: the Title field's label and its field tag.</summary>
+        private string TitleRow()
+        {
+            string title = Id("Title");
+            return "<div class=\"row\"><div><label for=\"" + title + "\">Title</label></div><div><field id=\"" + title + "\"></field></div></div>";
+        }
+
+        [Fact]
+        public void AConnectedProviderFormGetsFilterLinksForItsFields()
+        {
+            string url = FormPage("EditForm.aspx");
+            var layout = new FormSettings { RenderForm = TitleRow() };
+            var manager = Parts(url);
+            var provider = new EnhancedDataFormWebPart { SchemeForm = StringCompressor.CompressString(new SaveDataForms { Settings = { layout } }.GetJson()) };
+            var consumer = new RedirectWebPart();
+            manager.AddWebPart(provider, "Main", 1);
+            manager.AddWebPart(consumer, "Main", 1);
+            manager.SPConnectWebParts(provider, null, consumer, null, new SPRowToParametersTransformer { ProviderFieldNames = new[] { "@Title" } });
+
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost" + url, ""), new HttpResponse(TextWriter.Null));
+            var part = Parts(url).WebParts.OfType<EnhancedDataFormWebPart>().Single();
+            part.DataBind();
+
+            Assert.Matches("FieldName=\"Title\"[^>]*></SharePoint:FormField></div><a style=\"display:none;\" target=\"_self\">.*GenFireConnection\\(concat\\('" + consumer.ID + "\\*',\\$fields\\)", part.Xsl);
+        }
+
         [Fact]
         public void AFormWithoutFieldsOfTheListKeepsItsStoredXslAndPermissions()
         {
             string title = Id("Title");
-            var stored = Generate(TypeForm.Edit, "<div class=\"row\"><div><label for=\"" + title + "\">Title</label></div><div><field id=\"" + title + "\"></field></div></div>");
+            var stored = Generate(TypeForm.Edit, TitleRow());
             var layout = new FormSettings { RenderForm = "<field id=\"" + Guid.NewGuid() + "\"></field>" };
             var part = new EnhancedDataFormWebPart
             {
