@@ -16,7 +16,7 @@ dotnet build "$top/DortaLix.slnx" -nologo -v q -clp:ErrorsOnly
 
 rm -rf "$site"
 mkdir -p "$site/bin" "$site/App_Data/FEATURES" "$site/_layouts/15/images" "$run/nginx"
-src="$top/002_DortaLix/src/DortaLix"
+src="$top/DortaLix"
 cp "$src"/bin/Debug/net48/*.dll "$site/bin/"
 cp "$top"/host/web.config "$top"/host/Global.asax "$top"/host/default.aspx "$site/"
 cp "$top/host/FormPage.aspx" "$site/App_Data/"

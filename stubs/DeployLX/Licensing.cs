@@ -1,5 +1,5 @@
 // Stand-in for the rest of the licensing library that the nine files in
-// 002_DortaLix/src/DeployLX and VLicense name: plain types, called members only.
+// DeployLX/Licensing/v3 and VLicense name: plain types, called members only.
 // The licence provider `co` refuses every licence: there is no licence, key, trial or date here.
 using System;
 using System.Collections;

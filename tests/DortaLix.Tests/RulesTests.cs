@@ -60,7 +60,7 @@ namespace DortaLix.Tests
         public void FeatureActivationRegistersTheProductAndDeactivationUnregistersIt()
         {
             HttpContext.Current = null;
-            var properties = new SPFeatureReceiverProperties(new SPFeatureDefinition(Path.Combine(Repository, "002_DortaLix", "src", "DortaLix", "Features", "DortaLix")));
+            var properties = new SPFeatureReceiverProperties(new SPFeatureDefinition(Path.Combine(Repository, "DortaLix", "Features", "DortaLix")));
             new DortaLixEventReceiver().FeatureActivated(properties);
             Assert.Contains("DortaLix", ProductRegistrar.RegisteredProducts);
             new DortaLixEventReceiver().FeatureDeactivating(properties);
