@@ -25,12 +25,12 @@ namespace EasyRibbon.Libraries
                     // Random.Next's upper bound is exclusive, so the suffix runs from 100 to 998
                     // and is always three digits. Ids are not checked for uniqueness, so two
                     // buttons on one page can draw the same id and collide.
-                    var random = GetRandom().Next(100, 999).ToString();
+                    var buttonId = GetRandom().Next(100, 999).ToString();
                     // The tooltip title reuses the button title key, so the two always show the
                     // same text. Only the description uses the separate cui_STT_ key.
                     var btn = new ButtonDefinition()
                     {
-                        Id = "Button" + random,
+                        Id = "Button" + buttonId,
                         Title = SPUtility.GetLocalizedString("$Resources:core,cui_ButApproveReject;", "core", (uint)lcid),
                         Image = new ImageDefinition
                         {
@@ -72,10 +72,10 @@ namespace EasyRibbon.Libraries
                 /// </summary>
                 public static ButtonDefinition Actions_ManageCopies(String javascript, int lcid)
                 {
-                    var random = GetRandom().Next(100, 999).ToString();
+                    var buttonId = GetRandom().Next(100, 999).ToString();
                     var btn = new ButtonDefinition()
                     {
-                        Id = "Button" + random,
+                        Id = "Button" + buttonId,
                         Title = SPUtility.GetLocalizedString("$Resources:core,cui_ButManageCopies;", "core", (uint)lcid),
                         Image = new ImageDefinition
                         {
@@ -109,10 +109,10 @@ namespace EasyRibbon.Libraries
                 /// </summary>
                 public static ButtonDefinition Actions_Workflows(String javascript, int lcid)
                 {
-                    var random = GetRandom().Next(100, 999).ToString();
+                    var buttonId = GetRandom().Next(100, 999).ToString();
                     var btn = new ButtonDefinition()
                     {
-                        Id = "Button" + random,
+                        Id = "Button" + buttonId,
                         Title = SPUtility.GetLocalizedString("$Resources:core,cui_ButWorkflows;", "core", (uint)lcid),
                         Image = new ImageDefinition
                         {
@@ -146,10 +146,10 @@ namespace EasyRibbon.Libraries
                 /// </summary>
                 public static ButtonDefinition Actions_EnterFolder(String javascript, int lcid)
                 {
-                    var random = GetRandom().Next(100, 999).ToString();
+                    var buttonId = GetRandom().Next(100, 999).ToString();
                     var btn = new ButtonDefinition()
                     {
-                        Id = "Button" + random,
+                        Id = "Button" + buttonId,
                         Title = SPUtility.GetLocalizedString("$Resources:core,cui_ButListFormDisplayEnterFolder;", "core", (uint)lcid),
                         Image = new ImageDefinition
                         {
@@ -183,10 +183,10 @@ namespace EasyRibbon.Libraries
                 /// </summary>
                 public static ButtonDefinition Actions_ClaimReleaseTask(String javascript, int lcid)
                 {
-                    var random = GetRandom().Next(100, 999).ToString();
+                    var buttonId = GetRandom().Next(100, 999).ToString();
                     var btn = new ButtonDefinition()
                     {
-                        Id = "Button" + random,
+                        Id = "Button" + buttonId,
                         Title = SPUtility.GetLocalizedString("$Resources:core,cui_ButListFormDisplayClaimReleaseTask;", "core", (uint)lcid),
                         Image = new ImageDefinition
                         {
@@ -220,10 +220,10 @@ namespace EasyRibbon.Libraries
                 /// </summary>
                 public static ButtonDefinition Actions_DistributionListsApproval(String javascript, int lcid)
                 {
-                    var random = GetRandom().Next(100, 999).ToString();
+                    var buttonId = GetRandom().Next(100, 999).ToString();
                     var btn = new ButtonDefinition()
                     {
-                        Id = "Button" + random,
+                        Id = "Button" + buttonId,
                         Title = SPUtility.GetLocalizedString("$Resources:core,cui_ButListFormDisplayDistributionListsApproval;", "core", (uint)lcid),
                         Image = new ImageDefinition
                         {
@@ -257,10 +257,10 @@ namespace EasyRibbon.Libraries
                 /// </summary>
                 public static ButtonDefinition Actions_DeleteItemVersion(String javascript, int lcid)
                 {
-                    var random = GetRandom().Next(100, 999).ToString();
+                    var buttonId = GetRandom().Next(100, 999).ToString();
                     var btn = new ButtonDefinition()
                     {
-                        Id = "Button" + random,
+                        Id = "Button" + buttonId,
                         Title = SPUtility.GetLocalizedString("$Resources:core,cui_ButListFormDisplayDeleteItemVersion;", "core", (uint)lcid),
                         Image = new ImageDefinition
                         {
@@ -293,10 +293,10 @@ namespace EasyRibbon.Libraries
                 /// </summary>
                 public static ButtonDefinition Actions_RestoreItemVersion(String javascript, int lcid)
                 {
-                    var random = GetRandom().Next(100, 999).ToString();
+                    var buttonId = GetRandom().Next(100, 999).ToString();
                     var btn = new ButtonDefinition()
                     {
-                        Id = "Button" + random,
+                        Id = "Button" + buttonId,
                         Title = SPUtility.GetLocalizedString("$Resources:core,cui_ButListFormDisplayRestoreItemVersion;", "core", (uint)lcid),
                         Image = new ImageDefinition
                         {
@@ -330,10 +330,10 @@ namespace EasyRibbon.Libraries
                 /// </summary>
                 public static ButtonDefinition HealthActions_HealthRuleRunNow(String javascript, int lcid)
                 {
-                    var random = GetRandom().Next(100, 999).ToString();
+                    var buttonId = GetRandom().Next(100, 999).ToString();
                     var btn = new ButtonDefinition()
                     {
-                        Id = "Button" + random,
+                        Id = "Button" + buttonId,
                         Title = SPUtility.GetLocalizedString("$Resources:core,cui_ButListFormDisplayHealthRuleRunNow;", "core", (uint)lcid),
                         Image = new ImageDefinition
                         {
@@ -367,10 +367,10 @@ namespace EasyRibbon.Libraries
                 /// </summary>
                 public static ButtonDefinition HealthActions_HealthReportRunNow(String javascript, int lcid)
                 {
-                    var random = GetRandom().Next(100, 999).ToString();
+                    var buttonId = GetRandom().Next(100, 999).ToString();
                     var btn = new ButtonDefinition()
                     {
-                        Id = "Button" + random,
+                        Id = "Button" + buttonId,
                         Title = SPUtility.GetLocalizedString("$Resources:core,cui_ButListFormDisplayHealthReportRunNow;", "core", (uint)lcid),
                         Image = new ImageDefinition
                         {
@@ -403,10 +403,10 @@ namespace EasyRibbon.Libraries
                 /// </summary>
                 public static ButtonDefinition HealthActions_HealthReportRepair(String javascript, int lcid)
                 {
-                    var random = GetRandom().Next(100, 999).ToString();
+                    var buttonId = GetRandom().Next(100, 999).ToString();
                     var btn = new ButtonDefinition()
                     {
-                        Id = "Button" + random,
+                        Id = "Button" + buttonId,
                         Title = SPUtility.GetLocalizedString("$Resources:core,cui_ButListFormDisplayHealthReportRepair;", "core", (uint)lcid),
                         Image = new ImageDefinition
                         {
@@ -442,10 +442,10 @@ namespace EasyRibbon.Libraries
                 /// </summary>
                 public static ButtonDefinition Solution_Activate(String javascript, int lcid)
                 {
-                    var random = GetRandom().Next(100, 999).ToString();
+                    var buttonId = GetRandom().Next(100, 999).ToString();
                     var btn = new ButtonDefinition()
                     {
-                        Id = "Button" + random,
+                        Id = "Button" + buttonId,
                         Title = SPUtility.GetLocalizedString("$Resources:core,cui_SolutionTabCommandActivate;", "core", (uint)lcid),
                         Image = new ImageDefinition
                         {
@@ -479,10 +479,10 @@ namespace EasyRibbon.Libraries
                 /// </summary>
                 public static ButtonDefinition Solution_Deactivate(String javascript, int lcid)
                 {
-                    var random = GetRandom().Next(100, 999).ToString();
+                    var buttonId = GetRandom().Next(100, 999).ToString();
                     var btn = new ButtonDefinition()
                     {
-                        Id = "Button" + random,
+                        Id = "Button" + buttonId,
                         Title = SPUtility.GetLocalizedString("$Resources:core,cui_SolutionTabCommandDeactivate;", "core", (uint)lcid),
                         Image = new ImageDefinition
                         {
@@ -516,10 +516,10 @@ namespace EasyRibbon.Libraries
                 /// </summary>
                 public static ButtonDefinition Solution_Upgrade(String javascript, int lcid)
                 {
-                    var random = GetRandom().Next(100, 999).ToString();
+                    var buttonId = GetRandom().Next(100, 999).ToString();
                     var btn = new ButtonDefinition()
                     {
-                        Id = "Button" + random,
+                        Id = "Button" + buttonId,
                         Title = SPUtility.GetLocalizedString("$Resources:core,cui_SolutionTabCommandUpgrade;", "core", (uint)lcid),
                         Image = new ImageDefinition
                         {

@@ -29,10 +29,10 @@ namespace EasyRibbon.Libraries
                 {
                     // The three-digit random id can match an id on the same page, since uniqueness
                     // is not checked.
-                    var random = GetRandom().Next(100, 999).ToString();
+                    var buttonId = GetRandom().Next(100, 999).ToString();
                     var btn = new ButtonDefinition()
                     {
-                        Id = "Button" + random,
+                        Id = "Button" + buttonId,
                         Title = SPUtility.GetLocalizedString("$Resources:core,cui_ButListFormSave;", "core", (uint)lcid),
                         Image = new ImageDefinition
                         {
@@ -66,10 +66,10 @@ namespace EasyRibbon.Libraries
                 /// </summary>
                 public static ButtonDefinition Commit_Cancel(String javascript, int lcid)
                 {
-                    var random = GetRandom().Next(100, 999).ToString();
+                    var buttonId = GetRandom().Next(100, 999).ToString();
                     var btn = new ButtonDefinition()
                     {
-                        Id = "Button" + random,
+                        Id = "Button" + buttonId,
                         Title = SPUtility.GetLocalizedString("$Resources:core,cui_ButListFormCancel;", "core", (uint)lcid),
                         Image = new ImageDefinition
                         {
