@@ -24,23 +24,23 @@ namespace DortaLix.Common
         private string autoTitle = "false";
         private string autoTitleonly = "false";
 
-        public FormRibbonBuilder(SPList list, string formPostbackId, string ddFormListChangedId, string arg, bool lic)
+        public FormRibbonBuilder(SPList list, string eventTarget, string eventArgument, string currentFormId, bool lic)
         {
             List = list;
             License = lic;
-            if (formPostbackId == "ctypes_formPostbackId")
+            if (eventTarget == "ctypes_formPostbackId")
             {
-                ID = ddFormListChangedId;
+                ID = eventArgument;
             } 
             else
             {
-                if (string.IsNullOrEmpty(arg))
+                if (string.IsNullOrEmpty(currentFormId))
                 {
                     ID = "ct_Edit_" + List.ContentTypes[0].Id + "_Default";
                 }
                 else
                 {
-                    ID = arg;
+                    ID = currentFormId;
                 }
             }
 
@@ -55,9 +55,9 @@ namespace DortaLix.Common
         {
             var tab = new TabDefinition { Id = "DortaLix", Title = "Form Builder" };
             var forms = new GroupDefinition { Id = "Forms", Title = "Forms" };
-            forms.Controls.AddRange(AdduFormTypes());
+            forms.Controls.AddRange(GetFormTypeButtons());
             var layouts = new GroupDefinition { Id = "Layouts", Title = "Layouts" };
-            layouts.Controls.AddRange(AdduFormColors());
+            layouts.Controls.AddRange(GetLayoutButtons());
             tab.Groups.Add(forms);
             tab.Groups.Add(layouts);
             return tab;
@@ -68,46 +68,45 @@ namespace DortaLix.Common
             return "window.RibbonModel.attributes.active = '" + id + "'; window.RibbonModel.trigger('change'); return false; ";
         }
 
-        private List<ControlDefinition> AdduFormTypes()
+        private List<ControlDefinition> GetFormTypeButtons()
         {
             List<ControlDefinition> res = new List<ControlDefinition>();
 
 
-            Int32 maxct = List.ContentTypes.Count;
-            for (var i = 0; i < maxct; i++)
+            for (var i = 0; i < List.ContentTypes.Count; i++)
             {
-                res.Add((ControlDefinition)New(List.ContentTypes[i], TypeForm.New));
-                res.Add((ControlDefinition)New(List.ContentTypes[i], TypeForm.Edit));
-                res.Add((ControlDefinition)New(List.ContentTypes[i], TypeForm.Display));
+                res.Add(NewFormButton(List.ContentTypes[i], TypeForm.New));
+                res.Add(NewFormButton(List.ContentTypes[i], TypeForm.Edit));
+                res.Add(NewFormButton(List.ContentTypes[i], TypeForm.Display));
             }
             return res;
         }
 
 
-        private ButtonDefinition New(SPContentType ct,TypeForm type)
+        private ButtonDefinition NewFormButton(SPContentType ct,TypeForm type)
         {
             String title,id;
-            int ImageStart=1, ImageNumber=12;
+            int imageX, imageY;
 
             switch (type)
             {
                 case TypeForm.Edit:
                     title = string.Format("({0}) Edit Form", ct.Name);
                     id = string.Format("ct_Edit_{0}",ct.Id);
-                    ImageStart = 8;
-                    ImageNumber = 6;
+                    imageX = 8;
+                    imageY = 6;
                     break;
                 case TypeForm.New:
                     title = string.Format("({0}) New Form", ct.Name);
                     id = string.Format("ct_New_{0}", ct.Id);
-                    ImageStart = 1;
-                    ImageNumber = 12;
+                    imageX = 1;
+                    imageY = 12;
                     break;
                 default:
                     title = string.Format("({0}) Display Form", ct.Name);
                     id = string.Format("ct_Display_{0}", ct.Id);
-                    ImageStart = 11;
-                    ImageNumber = 2;
+                    imageX = 11;
+                    imageY = 2;
                     break;
 
             }
@@ -116,35 +115,35 @@ namespace DortaLix.Common
             {
                 Id = id,
                 Title = title,
-                CommandJavaScript = @"window.fluentDropDownSelectedItem = '"+System.Web.HttpUtility.JavaScriptStringEncode(title)+ "';window.changeType('" + "ctypes_formPostbackId" + "','" + id + "');",
-                Image = ImageLibrary.GetStandardImage(ImageStart, ImageNumber )
+                CommandJavaScript = @"window.fluentDropDownSelectedItem = '"+System.Web.HttpUtility.JavaScriptStringEncode(title)+ "';window.changeType('ctypes_formPostbackId','" + id + "');",
+                Image = ImageLibrary.GetStandardImage(imageX, imageY)
             };
             return button;
 
         }
 
 
-        private List<ControlDefinition> AdduFormColors()
+        private List<ControlDefinition> GetLayoutButtons()
         {
             List<ControlDefinition> res = new List<ControlDefinition>();
 
-            var Form = new FormInfo(List, ID);
+            var form = new FormInfo(List, ID);
 
             // Получим текущую конфигурацию которая содержитп список пользовательских форм
-            SaveDataForms sdf = Form.LoadSaveData();
+            SaveDataForms savedForms = form.LoadSaveData();
 
-            if (sdf == null) sdf = new SaveDataForms();
-            if (sdf.Settings == null) sdf.Settings = new List<FormSettings>(); 
+            if (savedForms == null) savedForms = new SaveDataForms();
+            if (savedForms.Settings == null) savedForms.Settings = new List<FormSettings>(); 
 
             //ct_New_0x01001D1009B014CDE04C9BBB2796E7F6284C_Default
-            var beginid = ID.Substring(0, ID.LastIndexOf("_"));
+            var formIdPrefix = ID.Substring(0, ID.LastIndexOf("_"));
 
 
-            if (sdf.Settings.Count == 0)
+            if (savedForms.Settings.Count == 0)
             {
                 res.Add(new ButtonDefinition
                 {
-                    Id=beginid + "_Default",
+                    Id=formIdPrefix + "_Default",
                     Title= "Default",
                     CommandJavaScript ="",
                     Image = ImageLibrary.GetStandardImage(11, 7)
@@ -153,13 +152,13 @@ namespace DortaLix.Common
             }
             else
             {
-                foreach (var set in sdf.Settings)
+                foreach (var layout in savedForms.Settings)
                 {
                     res.Add(new ButtonDefinition
                     {
-                        Id = beginid + "_" + set.Title,
-                        Title = set.Title,
-                        CommandJavaScript = string.Format("window.fluentDropDownSelectedItem = '{2}';window.changeType('{0}','{1}');", "ctypes_formPostbackId", System.Web.HttpUtility.JavaScriptStringEncode(beginid + "_" + set.Title), System.Web.HttpUtility.JavaScriptStringEncode(set.Title)),
+                        Id = formIdPrefix + "_" + layout.Title,
+                        Title = layout.Title,
+                        CommandJavaScript = string.Format("window.fluentDropDownSelectedItem = '{2}';window.changeType('{0}','{1}');", "ctypes_formPostbackId", System.Web.HttpUtility.JavaScriptStringEncode(formIdPrefix + "_" + layout.Title), System.Web.HttpUtility.JavaScriptStringEncode(layout.Title)),
                         Image = ImageLibrary.GetStandardImage(11, 7)
                     }
                         );
