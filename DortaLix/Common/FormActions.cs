@@ -52,8 +52,8 @@ namespace DortaLix.Common
             var currentSettings = JsonConvert.DeserializeObject<FormSettings>(Settings);
             var formInfo = new FormInfo(List, Id);
             formInfo.DeleteLayout(currentSettings);
-            var idArrDel = Id.Split('_');
-            Id = idArrDel[0] + "_" + idArrDel[1] + "_" + formInfo.ContentType.Id + "_Default";
+            var idParts = Id.Split('_');
+            Id = idParts[0] + "_" + idParts[1] + "_" + formInfo.ContentType.Id + "_Default";
             formInfo = new FormInfo(List, Id);
             return new FormReference(formInfo);
         }
@@ -75,8 +75,8 @@ namespace DortaLix.Common
             formSettings.Title = Arg;
             var formInfo = new FormInfo(List, Id);
             formInfo.Save(formSettings);
-            var idArr = Id.Split('_');
-            Id = idArr[0] + "_" + idArr[1] + "_" + formInfo.ContentType.Id + "_" + Arg;
+            var idParts = Id.Split('_');
+            Id = idParts[0] + "_" + idParts[1] + "_" + formInfo.ContentType.Id + "_" + Arg;
             formInfo = new FormInfo(List, Id);
             return new FormReference(formInfo);
         }

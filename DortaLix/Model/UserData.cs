@@ -8,7 +8,7 @@ namespace DortaLix.Model
     {
         public string Title { get; set; }
         public string Email { get; set; }
-        public string LogingName { get; set; }
+        public string LoginName { get; set; }
         public int UserId { get; set; }
 
         public UserData()
@@ -19,7 +19,7 @@ namespace DortaLix.Model
         {
             this.Title = title;
             this.Email = email;
-            this.LogingName = loginName;
+            this.LoginName = loginName;
             this.UserId = userId;
         }
     }

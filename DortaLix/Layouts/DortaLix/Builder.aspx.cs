@@ -132,7 +132,7 @@ namespace DortaLix.Layouts.DortaLix
                     string formsJSON = settings.Value;
                     string renderJSON = render.Value;
 
-                    var builder = new FormActions(List, currentFormId, formsJSON, eventArg, fieldsJSON, renderJSON);
+                    var actions = new FormActions(List, currentFormId, formsJSON, eventArg, fieldsJSON, renderJSON);
 
 
                     // __EVENTTARGET names the action raised by the client script. A null target
@@ -142,44 +142,44 @@ namespace DortaLix.Layouts.DortaLix
                         switch (eventTargetArg)
                         {
                             case "savePostbackId":
-                                model = builder.SaveFormForViews();
+                                model = actions.SaveFormForViews();
                                 break;
 
                             case "newLayoutPostbackId":
-                                model = builder.SaveFormWithTitle();
+                                model = actions.SaveFormWithTitle();
                                 break;
 
                             case "deleteLayoutPostbackId":
-                                model = builder.DeleteSettingsAndSelectDefault();
+                                model = actions.DeleteSettingsAndSelectDefault();
                                 break;
 
                             case "resetPostbackId":
-                                model = builder.ResetForm();
+                                model = actions.ResetForm();
                                 break;
 
                             case "resetAllPostback":
-                                model = builder.ProvisionForm();
+                                model = actions.ProvisionForm();
                                 break;
 
                             case "importPostbackId":
-                                model = builder.GetForm();
+                                model = actions.GetForm();
                                 // Import keeps the current form but overrides its loaded settings
                                 // with the uploaded data. The upload is decompressed and then
                                 // deserialised, mirroring the export handler.
                                 formSettings = JsonConvert.DeserializeObject<FormSettings>(StringCompressor.DecompressString(importData.Value));
                                 break;
                             case "ctypes_formPostbackId":
-                                model = builder.SelectForm();
+                                model = actions.SelectForm();
                                 break;
 
                             default:
-                                model = builder.GetForm();
+                                model = actions.GetForm();
                                 break;
                         }
                     }
                     else
                     {
-                        model = builder.GetForm();
+                        model = actions.GetForm();
                     }
 
 
@@ -266,7 +266,7 @@ namespace DortaLix.Layouts.DortaLix
 
                 }
 
-                res = JsonConvert.SerializeObject(users.Select(u => new TokenData { value = u.LogingName, label = u.Title }).ToList());
+                res = JsonConvert.SerializeObject(users.Select(u => new TokenData { value = u.LoginName, label = u.Title }).ToList());
             }
             catch (Exception er)
             {
