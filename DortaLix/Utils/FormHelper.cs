@@ -23,15 +23,14 @@ namespace DortaLix.Utils
         /// </summary>
         internal static void SaveForm(FormInfo form, SPList list, SPFieldCollection fields, string urlPageForm, SaveDataForms formOptions, FormSettings settings)
         {
-            Microsoft.SharePoint.SPFile webpart = null;
             try
             {
                 SPWeb web = list.ParentWeb;
-                webpart = web.GetFile(urlPageForm);
+                SPFile formPage = web.GetFile(urlPageForm);
                 LogHelper.LogMessage(string.Format("Save form: load form {0}", urlPageForm));
-                if (webpart.Exists)
+                if (formPage.Exists)
                 {
-                    using (SPLimitedWebPartManager spm = webpart.GetLimitedWebPartManager(System.Web.UI.WebControls.WebParts.PersonalizationScope.Shared))
+                    using (SPLimitedWebPartManager spm = formPage.GetLimitedWebPartManager(System.Web.UI.WebControls.WebParts.PersonalizationScope.Shared))
                     {
                         // With no stored options, the only entry is titled "Default", overwriting
                         // whatever title the caller passed in.
@@ -84,18 +83,18 @@ namespace DortaLix.Utils
             GenerateXSLData res = new GenerateXSLData();
             string template = string.Empty;
 
-            string jsonHtml = data.RenderForm;
+            string formHtml = data.RenderForm;
             // Group 1 is the whole opening tag and group 2 the id value, unquoted or quoted with '
             // or ". The lazy id match stops at a space or quote, so an id that ends the tag right
             // before ">" does not match.
-            string forPerm = @"(<field[^>]*?id\s*=\s*[""']?([^'"" >]+?)[ '""][^>]*?>)";
+            string fieldTagPattern = @"(<field[^>]*?id\s*=\s*[""']?([^'"" >]+?)[ '""][^>]*?>)";
 
             List<string> permissions = new List<string>();
 
-            Regex reg = new Regex(forPerm, RegexOptions.None);
-            List<string> fi = new List<string>();
+            Regex reg = new Regex(fieldTagPattern, RegexOptions.None);
+            List<string> fieldMappings = new List<string>();
 
-            foreach (Match m in reg.Matches(jsonHtml))
+            foreach (Match m in reg.Matches(formHtml))
             {
                 if (m.Success)
                 {
@@ -110,7 +109,7 @@ namespace DortaLix.Utils
                     {
                         // Entry format is "@InternalName,EncodedTitle"; entries are later joined
                         // with ';'.
-                        fi.Add("@" + field.InternalName + "," + GetTitleInternalNameMapping(field));
+                        fieldMappings.Add("@" + field.InternalName + "," + GetTitleInternalNameMapping(field));
 
                         //template field
                         string show = string.Empty;
@@ -162,8 +161,7 @@ namespace DortaLix.Utils
                             }
                         }
 
-                        string content = string.Empty;
-                        content = Properties.Resources.FormField.Replace("{0}", field.InternalName).Replace("{1}", size).Replace("{2}", show).Replace("{3}", openTag);
+                        string content = Properties.Resources.FormField.Replace("{0}", field.InternalName).Replace("{1}", size).Replace("{2}", show).Replace("{3}", openTag);
                         // Append-only history is shown on Edit and Display only, since a new item
                         // has no history.
                         if (field.Type == SPFieldType.Note && type != TypeForm.New && (field as SPFieldMultiLineText).AppendOnly)
@@ -172,53 +170,53 @@ namespace DortaLix.Utils
                         }
                         // Replaces every occurrence of that exact tag text, so identical duplicate
                         // tags are all handled in the first pass.
-                        jsonHtml = jsonHtml.Replace(strMatch, content);
+                        formHtml = formHtml.Replace(strMatch, content);
                     }
                     else
-                        jsonHtml = jsonHtml.Replace(strMatch, string.Empty);
+                        formHtml = formHtml.Replace(strMatch, string.Empty);
                 }
             }
             // Second pass picks up security attributes on non-field elements, which the field loop
             // never saw.
             Regex attributes = new Regex("security=\".*?\"", RegexOptions.None);
-            foreach (Match attribute in attributes.Matches(jsonHtml))
+            foreach (Match attribute in attributes.Matches(formHtml))
             {
                 if (attribute.Success)
                 {
                     string str = attribute.Groups[0].Value;
                     if (str.Length > 10)
                     {
-                        var stra = Uri.UnescapeDataString(str);
-                        var prStr = stra.Substring(10, stra.Length - 11);
+                        var unescaped = Uri.UnescapeDataString(str);
+                        var prStr = unescaped.Substring(10, unescaped.Length - 11);
                         permissions.Add(prStr.Replace(" showall", "showall"));
                     }
 
                     // Strips the attribute only where it was serialized followed by ="", leaving
                     // other forms in place.
-                    jsonHtml = jsonHtml.Replace(str + "\"=\"\"", string.Empty);
+                    formHtml = formHtml.Replace(str + "\"=\"\"", string.Empty);
                 }
             }
 
             // Permissions are already JSON fragments, so joining them inside brackets builds a
             // JSON array; no permissions gives [].
             string perm = "[" + string.Join(",", permissions) + "]";
-            jsonHtml = Properties.Resources.FormsHtml.Replace("{0}", jsonHtml);
+            formHtml = Properties.Resources.FormsHtml.Replace("{0}", formHtml);
             // Makes the markup well-formed XML so it can sit inside the XSL.
-            jsonHtml = jsonHtml.Replace("<br>", "<br/>");
+            formHtml = formHtml.Replace("<br>", "<br/>");
 
             //unformat
             Regex unformat = new Regex("&#[0-9]{1,3};", RegexOptions.None);
             // Decodes numeric character references of up to three digits into literal characters
             // before embedding.
-            foreach (Match m in unformat.Matches(jsonHtml))
+            foreach (Match m in unformat.Matches(formHtml))
             {
                 if (m.Success)
                 {
                     string ns = System.Web.HttpUtility.HtmlDecode(m.Value);
-                    jsonHtml = jsonHtml.Replace(m.Value, ns);
+                    formHtml = formHtml.Replace(m.Value, ns);
                 }
             }
-            jsonHtml = jsonHtml.Replace("&nbsp;", System.Web.HttpUtility.HtmlDecode("&nbsp;"));
+            formHtml = formHtml.Replace("&nbsp;", System.Web.HttpUtility.HtmlDecode("&nbsp;"));
 
             string lineSpacingStyles = string.Empty;
             if (!string.IsNullOrEmpty(data.LineSpacing))
@@ -235,8 +233,8 @@ namespace DortaLix.Utils
                                             window.defer();
                                 </SharePoint:ScriptBlock>
                                  ";
-            string t1 = "<xsl:template name=\"FormsHtml\">";
-            string t2 = "<xsl:call-template name=\"FormsHtml\"/>";
+            string formsHtmlTemplate = "<xsl:template name=\"FormsHtml\">";
+            string formsHtmlCall = "<xsl:call-template name=\"FormsHtml\"/>";
             string hideRibbonStyle = data.HideRibbon ? "#s4-ribbonrow {display: none;}" : "";
 
             // Date format follows the current web's regional locale: short date, a space, then
@@ -271,17 +269,17 @@ namespace DortaLix.Utils
             templates.AppendLine(hideRibbonStyle);
             templates.AppendLine(lineSpacingStyles);
             templates.AppendLine("</style>\n");
-            templates.AppendLine(t2);
+            templates.AppendLine(formsHtmlCall);
 
             templates.AppendLine("\n");
-            // t1 is replaced by the form markup and t2 by scripts and styles; the scripts end with
-            // t2 again, so the call to the FormsHtml template stays. Escaped CDATA terminators are
+            // The template tag is replaced by the form markup and the call by scripts and styles;
+            // the scripts end with the call again, so it stays. Escaped CDATA terminators are
             // restored last.
-            string xsl = template.Replace(t1, jsonHtml).Replace(t2, templates.ToString()).Replace("]]&gt;", "]]>");
+            string xsl = template.Replace(formsHtmlTemplate, formHtml).Replace(formsHtmlCall, templates.ToString()).Replace("]]&gt;", "]]>");
 
             res.PermissionJSON = perm;
             res.XSL = xsl;
-            res.FormFields = string.Join(";", fi);
+            res.FormFields = string.Join(";", fieldMappings);
             return res;
         }
 
@@ -299,7 +297,7 @@ namespace DortaLix.Utils
         {
             // Tries with the caller's own objects first and only falls back to elevated privileges
             // when that throws.
-            if (FixUrlOnWeb(form, newUrlForm))
+            if (TrySetFormUrl(form, newUrlForm))
                 return;
 
             var url = form.GetFormUrl(newUrlForm);
@@ -331,7 +329,7 @@ namespace DortaLix.Utils
         /// <summary>
         /// Returns false on any exception, which is the signal to retry elevated.
         /// </summary>
-        private static bool FixUrlOnWeb(FormInfo form, string url)
+        private static bool TrySetFormUrl(FormInfo form, string url)
         {
             try
             {
@@ -365,7 +363,7 @@ namespace DortaLix.Utils
         /// </summary>
         internal static void ResetFormUrls(FormInfo form)
         {
-            if (UnFixUrlOnWeb(form))
+            if (TryResetFormUrls(form))
                 return;
 
             RunElevated(form.List.ParentWeb, (web) =>
@@ -409,7 +407,7 @@ namespace DortaLix.Utils
             });
         }
 
-        private static bool UnFixUrlOnWeb(FormInfo form)
+        private static bool TryResetFormUrls(FormInfo form)
         {
             try
             {
@@ -459,16 +457,16 @@ namespace DortaLix.Utils
         /// </summary>
         internal static void ResetListFormUrls(SPList list)
         {
-            if (UnFixUrlOnWeb(list))
+            if (TryResetFormUrls(list))
                 return;
 
             RunElevated(list.ParentWeb, (web) =>
             {
-                UnFixUrlOnWeb(web.Lists[list.ID]);
+                TryResetFormUrls(web.Lists[list.ID]);
             });
         }
 
-        private static bool UnFixUrlOnWeb(SPList list)
+        private static bool TryResetFormUrls(SPList list)
         {
             try
             {
@@ -558,9 +556,9 @@ namespace DortaLix.Utils
             {
                 using (SPSite site = new SPSite(web.Site.ID))
                 {
-                    using (SPWeb fixWeb = site.OpenWeb(web.ID))
+                    using (SPWeb elevatedWeb = site.OpenWeb(web.ID))
                     {
-                        action(fixWeb);
+                        action(elevatedWeb);
                     }
                 }
             });
