@@ -145,7 +145,7 @@ namespace DortaLix.WebPart
 
                     if (WebPartManager.Connections.Count > 0)
                     {
-                        resultPrm = ApplyFilterWebpert(sharepointNodeCollection, resultPrm);
+                        resultPrm = ApplyFilterWebPart(sharepointNodeCollection, resultPrm);
                     }
 
                     Xsl = resultPrm;
@@ -160,32 +160,30 @@ namespace DortaLix.WebPart
             base.DataBind();
         }
 
-        private string ApplyFilterWebpert(HtmlNodeCollection sharepointNodeCollection, string resultPrm)
+        private string ApplyFilterWebPart(HtmlNodeCollection sharepointNodeCollection, string resultPrm)
         {
-            var rtwp = WebPartManager.Connections.Cast<WebPartConnection>()
+            var connection = WebPartManager.Connections.Cast<WebPartConnection>()
                                       .Where(a => a.ProviderID == this.ID).FirstOrDefault();
-            if (rtwp != null)
+            if (connection != null)
             {
-                var web = rtwp.Transformers;
-               
-                foreach (SPRowToParametersTransformer item in web)
+                foreach (SPRowToParametersTransformer item in connection.Transformers)
                 {
                     foreach (var providerFieldName in item.ProviderFieldNames)
                     {
 
                         // Provider field names come with a leading "@", which is stripped to get
                         // the internal field name.
-                        var fieldById = ItemContext.Fields.GetFieldByInternalName(providerFieldName.Replace("@", ""));
+                        var providerField = ItemContext.Fields.GetFieldByInternalName(providerFieldName.Replace("@", ""));
                       
 
-                        var sharepointField = sharepointNodeCollection.Where(a => a.Attributes["for"].Value == fieldById.Id.ToString()).FirstOrDefault();
+                        var sharepointField = sharepointNodeCollection.Where(a => a.Attributes["for"].Value == providerField.Id.ToString()).FirstOrDefault();
 
                         if (sharepointField != null)
                         {
                             // Builds a hidden anchor whose href fires the connection to the
                             // consumer part with "Field=value", encoded by ddwrt:ConnEncode. The
                             // anchor also shows the field value as its text.
-                            var newLink = "<a style=\"display:none;\" target=\"_self\"><xsl:attribute name=\"href\"><xsl:variable xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\" name=\"fields\">" + providerFieldName + "=<xsl:value-of select=\"ddwrt:ConnEncode(string(" + providerFieldName + "))\" /></xsl:variable><xsl:text>javascript:</xsl:text><xsl:value-of select=\"ddwrt:GenFireConnection(concat('" + rtwp.ConsumerID + "*',$fields),string(''))\"></xsl:value-of></xsl:attribute><xsl:value-of select=\"" + providerFieldName + "\" /></a>";
+                            var newLink = "<a style=\"display:none;\" target=\"_self\"><xsl:attribute name=\"href\"><xsl:variable xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\" name=\"fields\">" + providerFieldName + "=<xsl:value-of select=\"ddwrt:ConnEncode(string(" + providerFieldName + "))\" /></xsl:variable><xsl:text>javascript:</xsl:text><xsl:value-of select=\"ddwrt:GenFireConnection(concat('" + connection.ConsumerID + "*',$fields),string(''))\"></xsl:value-of></xsl:attribute><xsl:value-of select=\"" + providerFieldName + "\" /></a>";
                             var parentForField = sharepointField.ParentNode.ParentNode.Descendants().Where(a => a.Name == "sharepoint:formfield").FirstOrDefault();
                            
                             if (parentForField != null)
@@ -265,7 +263,7 @@ namespace DortaLix.WebPart
                                             // several lines is not matched.
                                             var pattern = "<SharePoint:FormField[^>]*>(.*?)</SharePoint:FormField>"; // Disable all sharepoint field
                                             var regexFormField = new System.Text.RegularExpressions.Regex(pattern, System.Text.RegularExpressions.RegexOptions.None);
-                                            var formFIeldResult = string.Empty;
+                                            var formFieldResult = string.Empty;
 
                                             foreach (System.Text.RegularExpressions.Match match in regexFormField.Matches(htmlNode.ParentNode.ParentNode.InnerHtml))
                                             {
@@ -274,11 +272,11 @@ namespace DortaLix.WebPart
                                                     var formFieldMatch = match.Value;
                                                     // Each match recomputes the result from the original
                                                     // markup, so only the last match ends up removed.
-                                                    formFIeldResult = htmlNode.ParentNode.ParentNode.InnerHtml.Replace(formFieldMatch, string.Empty).Replace("ControlMode=\"Edit\"", "ControlMode=\"Display\"").Replace("ControlMode=\"New\"", "ControlMode=\"Display\"");
+                                                    formFieldResult = htmlNode.ParentNode.ParentNode.InnerHtml.Replace(formFieldMatch, string.Empty).Replace("ControlMode=\"Edit\"", "ControlMode=\"Display\"").Replace("ControlMode=\"New\"", "ControlMode=\"Display\"");
                                                 }
                                             }
 
-                                            listHide.Add(new hidePerm { source = htmlNode.ParentNode.ParentNode.InnerHtml, result = formFIeldResult });
+                                            listHide.Add(new hidePerm { source = htmlNode.ParentNode.ParentNode.InnerHtml, result = formFieldResult });
                                         }
                                         else
                                         {
@@ -290,24 +288,24 @@ namespace DortaLix.WebPart
                                     {
                                         var pattern = "<SharePoint:FormField[^>]*>(.*?)</SharePoint:FormField>"; // Disable all sharepoint field
                                         var regexFormField = new System.Text.RegularExpressions.Regex(pattern, System.Text.RegularExpressions.RegexOptions.None);
-                                        var formFIeldResult = htmlNode.InnerHtml.Replace("ControlMode=\"Edit\"", "ControlMode=\"Display\"").Replace("ControlMode=\"New\"", "ControlMode=\"Display\"");
+                                        var formFieldResult = htmlNode.InnerHtml.Replace("ControlMode=\"Edit\"", "ControlMode=\"Display\"").Replace("ControlMode=\"New\"", "ControlMode=\"Display\"");
 
                                         // On new items (ItemId 0) the container's FormField
                                         // controls are removed outright, not just switched to
                                         // Display.
                                         if (ItemContext.ItemId == 0)
                                         {
-                                            foreach (System.Text.RegularExpressions.Match match in regexFormField.Matches(formFIeldResult))
+                                            foreach (System.Text.RegularExpressions.Match match in regexFormField.Matches(formFieldResult))
                                             {
                                                 if (match.Success)
                                                 {
                                                     var formFieldMatch = match.Value;
-                                                    formFIeldResult = formFIeldResult.Replace(formFieldMatch, string.Empty);
+                                                    formFieldResult = formFieldResult.Replace(formFieldMatch, string.Empty);
                                                 }
                                             }
                                         }
 
-                                        listHide.Add(new hidePerm { source = htmlNode.InnerHtml, result = formFIeldResult });
+                                        listHide.Add(new hidePerm { source = htmlNode.InnerHtml, result = formFieldResult });
                                     }
                                 }
                                 else
@@ -336,18 +334,18 @@ namespace DortaLix.WebPart
                                         {
                                             var pattern = "<SharePoint:FormField[^>]*>(.*?)</SharePoint:FormField>"; // Disable all sharepoint field
                                             var regexFormField = new System.Text.RegularExpressions.Regex(pattern, System.Text.RegularExpressions.RegexOptions.None);
-                                            var formFIeldResult = string.Empty;
+                                            var formFieldResult = string.Empty;
 
                                             foreach (System.Text.RegularExpressions.Match match in regexFormField.Matches(htmlNode.ParentNode.ParentNode.InnerHtml))
                                             {
                                                 if (match.Success)
                                                 {
                                                     var formFieldMatch = match.Value;
-                                                    formFIeldResult = htmlNode.ParentNode.ParentNode.InnerHtml.Replace(formFieldMatch, string.Empty).Replace("ControlMode=\"Edit\"", "ControlMode=\"Display\"").Replace("ControlMode=\"New\"", "ControlMode=\"Display\"");
+                                                    formFieldResult = htmlNode.ParentNode.ParentNode.InnerHtml.Replace(formFieldMatch, string.Empty).Replace("ControlMode=\"Edit\"", "ControlMode=\"Display\"").Replace("ControlMode=\"New\"", "ControlMode=\"Display\"");
                                                 }
                                             }
 
-                                            listHide.Add(new hidePerm { source = htmlNode.ParentNode.ParentNode.InnerHtml, result = formFIeldResult });
+                                            listHide.Add(new hidePerm { source = htmlNode.ParentNode.ParentNode.InnerHtml, result = formFieldResult });
                                         }
                                         else
                                         {
@@ -358,21 +356,21 @@ namespace DortaLix.WebPart
                                     {
                                         var pattern = "<SharePoint:FormField[^>]*>(.*?)</SharePoint:FormField>"; // Disable all sharepoint field
                                         var regexFormField = new System.Text.RegularExpressions.Regex(pattern, System.Text.RegularExpressions.RegexOptions.None);
-                                        var formFIeldResult = htmlNode.InnerHtml.Replace("ControlMode=\"Edit\"", "ControlMode=\"Display\"").Replace("ControlMode=\"New\"", "ControlMode=\"Display\"");
+                                        var formFieldResult = htmlNode.InnerHtml.Replace("ControlMode=\"Edit\"", "ControlMode=\"Display\"").Replace("ControlMode=\"New\"", "ControlMode=\"Display\"");
 
                                         if (ItemContext.ItemId == 0)
                                         {
-                                            foreach (System.Text.RegularExpressions.Match match in regexFormField.Matches(formFIeldResult))
+                                            foreach (System.Text.RegularExpressions.Match match in regexFormField.Matches(formFieldResult))
                                             {
                                                 if (match.Success)
                                                 {
                                                     var formFieldMatch = match.Value;
-                                                    formFIeldResult = formFIeldResult.Replace(formFieldMatch, string.Empty);
+                                                    formFieldResult = formFieldResult.Replace(formFieldMatch, string.Empty);
                                                 }
                                             }
                                         }
 
-                                        listHide.Add(new hidePerm { source = htmlNode.InnerHtml, result = formFIeldResult });
+                                        listHide.Add(new hidePerm { source = htmlNode.InnerHtml, result = formFieldResult });
                                     }
                                 }
                                 else
@@ -454,9 +452,9 @@ namespace DortaLix.WebPart
         {
             try
             {
-                var perm = web.SiteGroups.GetByID(id);
+                var group = web.SiteGroups.GetByID(id);
 
-                return perm.ContainsCurrentUser;
+                return group.ContainsCurrentUser;
 
             }
             catch (Exception ex)
