@@ -42,7 +42,7 @@ namespace DortaLix.CONTROLTEMPLATES.DortaLix
 
         public static string GetPostBackControlId(Page page)
         {
-            Control control = BaseFormHandler.GetPostBackControl(page);
+            Control control = GetPostBackControl(page);
             if (control != null)
             {
                 return control.ID;
@@ -80,7 +80,7 @@ namespace DortaLix.CONTROLTEMPLATES.DortaLix
                     }
                     if (c is System.Web.UI.WebControls.Button || c is ImageButton)
                     {
-                        control = c as Control;
+                        control = c;
                         break;
                     }
                 }
@@ -103,7 +103,7 @@ namespace DortaLix.CONTROLTEMPLATES.DortaLix
             {
                 if (ctrName.Contains(lookUp))
                 {
-                    var txtBox = Page.FindControl(ctrName.ToString()) as TextBox;
+                    var txtBox = Page.FindControl(ctrName) as TextBox;
                     if (txtBox != null)
                     {
                         value = txtBox.Text;

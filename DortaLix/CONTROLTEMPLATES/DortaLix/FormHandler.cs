@@ -59,13 +59,13 @@ namespace DortaLix.CONTROLTEMPLATES.DortaLix
             if (Page.IsValid)
             {
 
-                string RedirectUrl = GetRedirectUrl();
+                string redirectUrl = GetRedirectUrl();
 
                 var context = SPContext.Current;
                 if (context.FormContext.FormMode == SPControlMode.New)
                 {
                     var currentItem = SPContext.Current.ListItem;
-                    SPFolder list = context.List.RootFolder;
+                    SPFolder rootFolder = context.List.RootFolder;
 
                     var titleField = "FileLeafRef";
 
@@ -77,38 +77,37 @@ namespace DortaLix.CONTROLTEMPLATES.DortaLix
                         {
                             if (!field.ReadOnlyField && !field.Hidden)
                             {
-                                Object obj = currentItem[field.Id];
-                                hashTable.Add(field.InternalName, obj);
+                                hashTable.Add(field.InternalName, currentItem[field.Id]);
                             }
                         }
                     }
 
 
-                    string DocSetName = GetFieldValue(titleField);
-                    var newDocSet = DocumentSet.Create(list, DocSetName, currentItem.ContentTypeId, hashTable, true);
+                    string docSetName = GetFieldValue(titleField);
+                    var newDocSet = DocumentSet.Create(rootFolder, docSetName, currentItem.ContentTypeId, hashTable, true);
 
-                    string defRedirectUrl = string.Format("{0}/{1}/Forms/{2}/docsethomepage.aspx?ID={3}&RootFolder={4}/{5}", context.List.ParentWeb.Url, context.List.RootFolder.Url, newDocSet.ContentType.Parent != null ? newDocSet.ContentType.Parent.Name : newDocSet.ContentType.Name, newDocSet.Item.ID, context.List.RootFolder.Url, DocSetName);
-                    if (string.IsNullOrEmpty(RedirectUrl))
+                    string defRedirectUrl = string.Format("{0}/{1}/Forms/{2}/docsethomepage.aspx?ID={3}&RootFolder={4}/{5}", context.List.ParentWeb.Url, context.List.RootFolder.Url, newDocSet.ContentType.Parent != null ? newDocSet.ContentType.Parent.Name : newDocSet.ContentType.Name, newDocSet.Item.ID, context.List.RootFolder.Url, docSetName);
+                    if (string.IsNullOrEmpty(redirectUrl))
                     {
-                        RedirectUrl = defRedirectUrl;
+                        redirectUrl = defRedirectUrl;
                     }
                 }
 
                 if (IsDlg)
                 {
-                    if (string.IsNullOrEmpty(RedirectUrl))
+                    if (string.IsNullOrEmpty(redirectUrl))
                     {
                         Response.Write("<script type=\"text/javascript\">window.frameElement.commitPopup()</script>");
                     }
                     else
                     {
-                        Response.Write(String.Format("<script type=\"text/javascript\">window.location.href=\"{0}\";window.frameElement.commonModalDialogClose();</script>", HttpUtility.JavaScriptStringEncode(RedirectUrl)));
+                        Response.Write(String.Format("<script type=\"text/javascript\">window.location.href=\"{0}\";window.frameElement.commonModalDialogClose();</script>", HttpUtility.JavaScriptStringEncode(redirectUrl)));
                     }
                     Response.Flush();
                 }
                 else
                 {
-                    Response.Redirect(RedirectUrl);
+                    Response.Redirect(redirectUrl);
                 } 
             }
         }

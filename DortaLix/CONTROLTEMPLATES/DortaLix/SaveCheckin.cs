@@ -28,7 +28,7 @@ namespace DortaLix.CONTROLTEMPLATES.DortaLix
                 Console.WriteLine(postBackCtl);
                           
                   
-                SaveChecking();
+                SaveAndCheckIn();
 
             }
         }
@@ -68,13 +68,13 @@ namespace DortaLix.CONTROLTEMPLATES.DortaLix
 
             List<SaveButton> saveList = new List<SaveButton>();
             GetControlList(Page.Controls, saveList);
-            SaveButton saveBtn = saveList.FirstOrDefault(); ;
+            SaveButton saveBtn = saveList.FirstOrDefault();
             if (saveBtn != null)
             {
                 int index = saveBtn.Parent.Controls.IndexOf(saveBtn);
                 Control parent = saveBtn.Parent;
 
-                SaveButton _SPButton = new SaveButton()
+                SaveButton checkInButton = new SaveButton()
                 {
                     ID = "PriradorCheckin",
                     ControlMode = saveBtn.ControlMode,
@@ -87,16 +87,16 @@ namespace DortaLix.CONTROLTEMPLATES.DortaLix
 
                 if (!string.IsNullOrEmpty(redirectUrl))
                 {
-                    _SPButton.RedirectUrl = redirectUrl;
+                    checkInButton.RedirectUrl = redirectUrl;
                 }
 
                 // Inserting at the save button's index places the new button just before it.
-                parent.Controls.AddAt(index, _SPButton);
+                parent.Controls.AddAt(index, checkInButton);
 
             }
         }
 
-        private void SaveChecking()
+        private void SaveAndCheckIn()
         {
             // Validation runs explicitly because the save is done here instead of by the button's
             // own handler.
@@ -104,7 +104,6 @@ namespace DortaLix.CONTROLTEMPLATES.DortaLix
 
             if (Page.IsValid)
             {
-                var fileItem = SPContext.Current.ListItem;
                 var item = SPContext.Current.ListItem;
                 SPContext spContext = SPContext.GetContext(
                     HttpContext.Current,
@@ -113,7 +112,7 @@ namespace DortaLix.CONTROLTEMPLATES.DortaLix
                     SPContext.Current.Web);
                 // The item is saved before check-in so the check-in includes the submitted values.
                 SaveButton.SaveItem(spContext, false, "");
-                fileItem.File.CheckIn("PriradorCheckIn");
+                item.File.CheckIn("PriradorCheckIn");
                 List<SaveButton> saveList = new List<SaveButton>();
                 GetControlList(Page.Controls, saveList);
 

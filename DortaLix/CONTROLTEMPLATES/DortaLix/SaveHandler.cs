@@ -74,7 +74,6 @@ namespace DortaLix.CONTROLTEMPLATES.DortaLix
             Page.Validate();
             if (Page.IsValid)
             {
-                var currentListID = SPContext.Current.ListItem;
                 var currentItem = SPContext.Current.ListItem;
 
                 //save current version of item
