@@ -31,13 +31,13 @@ namespace DortaLix.Model {
                 this.Settings = options.Settings;
             }
             catch {
-                var tmp = JsonConvert.DeserializeObject<SaveData>(data);
+                var oldData = JsonConvert.DeserializeObject<SaveData>(data);
                 var oldForm = new FormSettings() {
-                    JSONForm = tmp.JSONForm,
-                    Css = tmp.Settings.css,
-                    Js = tmp.Settings.js,
-                    HideRibbon = tmp.Settings.hide_ribbon,
-                    LineSpacing = tmp.Settings.lineSpacing,
+                    JSONForm = oldData.JSONForm,
+                    Css = oldData.Settings.css,
+                    Js = oldData.Settings.js,
+                    HideRibbon = oldData.Settings.hide_ribbon,
+                    LineSpacing = oldData.Settings.lineSpacing,
                 };
                 // The migrated entry keeps the constructor's Title "Default".
                 this.Settings = new List<FormSettings>() { oldForm };

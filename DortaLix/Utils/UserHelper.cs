@@ -17,7 +17,7 @@ namespace DortaLix.Utils
         /// </summary>
         internal static string GetGroupsJson(SPWeb web)
         {
-            string allGroup = string.Empty;
+            string groupsJson = string.Empty;
 
             if (web != null)
             {
@@ -28,9 +28,9 @@ namespace DortaLix.Utils
                     listGroups.Add(new TokenData { label = group.Name, value = group.ID.ToString() });
                 }
 
-                allGroup = JsonConvert.SerializeObject(listGroups.OrderBy(a => a.label));
+                groupsJson = JsonConvert.SerializeObject(listGroups.OrderBy(a => a.label));
             }
-            return allGroup;
+            return groupsJson;
         }
     }
 }

@@ -33,7 +33,7 @@ namespace DortaLix.Utils
         /// <param name="zone">Zone</param>
         /// <param name="zoneIndex">Zone Index</param>
         /// <param name="list">List</param>
-        public static void AddWebPartToPage(SPLimitedWebPartManager manager, string zone, int zoneIndex, SPList list, GenerateXSLData xsl, string description, FormInfo form)
+        public static void AddWebPartToPage(SPLimitedWebPartManager manager, string zone, int zoneIndex, SPList list, GenerateXSLData xsl, string schemeForm, FormInfo form)
         {
             var errorMessage = string.Empty;
 
@@ -45,7 +45,7 @@ namespace DortaLix.Utils
             wp.ZoneID = zone;
             wp.Title = "DortaLix";
             wp.ListName = list.ID.ToString("B").ToUpper();
-            wp.SchemeForm = description;
+            wp.SchemeForm = schemeForm;
 
             switch (form.Type)
             {
