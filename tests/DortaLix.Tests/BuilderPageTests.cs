@@ -8,7 +8,7 @@ using Xunit;
 
 namespace DortaLix.Tests
 {
-    /// <summary>The builder page's jobs, posted to the running host as the designer's script posts them.</summary>
+    /// <summary>The builder page's actions, posted to the running host as the designer's script posts them.</summary>
     public class BuilderPageTests
     {
         [Fact]

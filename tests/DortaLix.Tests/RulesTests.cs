@@ -15,7 +15,7 @@ using Xunit;
 
 namespace DortaLix.Tests
 {
-    /// <summary>The rules the jobs rest on, run in this process on a site of the SharePoint stand-in.</summary>
+    /// <summary>The form rules, run in this process on a site of the SharePoint stand-in.</summary>
     public class RulesTests
     {
         private static readonly string Repository = FindRepository();
