@@ -360,13 +360,18 @@ namespace DeployLX.Licensing.v3
 				else return (Color)item; 
 			}
 		}
+		// An unset base counts as the default one; reading it leaves the bag as it is.
+		private Color BaseOrDefault
+		{
+			get { return this["Base"] == Color.Empty ? SuperFormTheme.DefaultBaseColor : this["Base"]; }
+		}
         internal override bool WriteXml(XmlWriter writer, SerializationOptions export)
         {
             if (!HasValues()) return true;
 
 			// Only colours that differ from those derived from this bag's own base, or the default
 			// base when none is set, are written. Loading fills in the rest by reapplying the base.
-			Color baseColor = this["Base"] == Color.Empty ? SuperFormTheme.DefaultBaseColor : this["Base"];
+			Color baseColor = BaseOrDefault;
 			ColorBag defaults = new ColorBag();
 			defaults.ApplyBaseColor(baseColor, true);
             writer.WriteStartElement("Colors");
@@ -385,9 +390,8 @@ namespace DeployLX.Licensing.v3
         }
 		internal override bool HasValues()
 		{
-			// An unset base is compared as the default one; the bag itself is only read, so a
-			// frozen bag can be checked too.
-			Color baseColor = this["Base"] == Color.Empty ? SuperFormTheme.DefaultBaseColor : this["Base"];
+			// The bag itself is only read, so a frozen bag can be checked too.
+			Color baseColor = BaseOrDefault;
 			if (baseColor != SuperFormTheme.DefaultBaseColor) return true;
 			ColorBag defaults = new ColorBag();
 			defaults.ApplyBaseColor(baseColor, true);
